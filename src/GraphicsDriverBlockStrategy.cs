@@ -1,0 +1,141 @@
+/*
+ * Decides whether a GPU's driver should be avoided by matching it against a list of rules, each a
+ * vendor id, a driver version with a comparison and an optional device id.
+ * IsDeviceDriverBlocklisted takes the vendor and device ids from the Vulkan properties but the
+ * driver version from the DXGI adapter info, and parses both versions with Version.TryParse. It
+ * returns true on the first rule that matches. The rule list comes from the constructor, either
+ * the built-in default or one passed to the internal constructor, and it is enumerated again on
+ * every call.
+ */
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Google.Draroro.Utils;
+using Google.Play.Games.Logging;
+
+namespace Google.Draroro.HardwareInfo
+{
+    /// <summary>
+    /// For a given driver, determine if it should be avoided because it is known to be bad.
+    /// </summary>
+    public class GraphicsDriverBlockStrategy : IGraphicsDriverBlockStrategy
+    {
+        private static readonly Logger _log = Logger.ForEnclosingType();
+
+        /// <summary>
+        /// This list is intended to mitigate known issues. Only mitigate issues well understood.
+        /// IMPORTANT: this should be empty by default as much as possible.
+        /// If it contains something by default it should be long-term.
+        /// </summary>
+        private static readonly BlocklistData[] _defaultBlocklist =
+        {
+            new BlocklistData
+            {
+                // 0x8086 is 32902, which the vendor table in HardwareCompatibilityLib maps to
+                // "Intel"; this entry has no DeviceId, so it applies to every device of that
+                // vendor whose driver is at or below the version.
+                VendorId = 0x8086U,
+                DriverVersion = "23.20.16.5018",
+                CompareOp = DriverCompareOp.LessThanOrEqualTo,
+            },
+            new BlocklistData
+            {
+                VendorId = 0x8086U,
+                DriverVersion = "27.20.100.8476",
+                CompareOp = DriverCompareOp.EqualTo,
+                DeviceId = 0x3EA0U //Intel UHD Graphics 620
+            },
+        };
+
+        internal struct BlocklistData
+        {
+            internal DriverCompareOp CompareOp;
+            internal string DriverVersion;
+            internal uint? DeviceId;
+            internal uint VendorId;
+
+            /// <summary>
+            /// Only LessThanOrEqualTo gets an ordered test; EqualTo and any other value fall to
+            /// exact equality, e.g. 23.20.16.5017 &lt;= 23.20.16.5018 is true, but under EqualTo
+            /// only 27.20.100.8476 itself matches.
+            /// </summary>
+            internal bool Compare(Version version, Version blocklistVersion)
+            {
+                switch (CompareOp)
+                {
+                    case DriverCompareOp.LessThanOrEqualTo:
+                        return version <= blocklistVersion;
+                    default:
+                        return version == blocklistVersion;
+                }
+            }
+        }
+
+        internal enum DriverCompareOp : byte
+        {
+            EqualTo = 0,
+            LessThanOrEqualTo = 1,
+        }
+
+        private readonly IEnumerable<BlocklistData> _blockList;
+
+        /// <summary>
+        /// The list is kept by reference, not copied, so a caller that changes its collection
+        /// changes later results.
+        /// </summary>
+        internal GraphicsDriverBlockStrategy(IEnumerable<BlocklistData> blockList)
+        {
+            _blockList = Require.NotNull(blockList);
+        }
+
+        public GraphicsDriverBlockStrategy() : this(_defaultBlocklist)
+        {
+        }
+
+        public bool IsDeviceDriverBlocklisted(VulkanDeviceProperties vkPhysicalDeviceProperties,
+                                              DxgiAdapterInfo dxgiAdapterInfo)
+        {
+            // Missing Vulkan properties are treated as not blocklisted rather than as an error.
+            if (vkPhysicalDeviceProperties == null)
+            {
+                return false;
+            }
+
+            var driverVersion = dxgiAdapterInfo.DriverVersion;
+            // Version.TryParse needs two to four numeric parts, so a driver string of "Unknown"
+            // fails here, is logged, and counts as not blocklisted.
+            var deviceVersion = Version.TryParse(driverVersion, out var version);
+            if (!deviceVersion || version == null)
+            {
+                _log.Warn($"Can't check blocklist for {vkPhysicalDeviceProperties.DeviceName}: can't parse the",
+                          $"DXGI driver version: {driverVersion}.");
+                return false;
+            }
+
+            foreach (var data in _blockList)
+            {
+                // A rule whose own version string will not parse never matches, because
+                // blockDeviceVersion stays false.
+                var blockDeviceVersion = Version.TryParse(data.DriverVersion, out var blockVersion);
+                var deviceVendor = vkPhysicalDeviceProperties.VendorId == data.VendorId;
+                if (deviceVendor && blockDeviceVersion && data.Compare(version, blockVersion))
+                {
+                    // The device filter runs only after vendor and version match, and it uses
+                    // continue rather than return false, so later rules still get a chance; e.g.
+                    // driver 27.20.100.8476 matches the second rule only on device 0x3EA0.
+                    if (data.DeviceId != null &&
+                        vkPhysicalDeviceProperties.DeviceId != data.DeviceId.GetValueOrDefault())
+                    {
+                        continue;
+                    }
+
+                    _log.Warn($"Support for {vkPhysicalDeviceProperties.DeviceName} matched blocklist.");
+
+                    return true;
+                }
+            }
+
+            return false;
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Google.Play.Games.Logging;
+
+namespace Google.Draroro.HardwareInfo
+{
+    public sealed class Nexus
+    {
+        public static readonly IList<GpuSpec> SupportedGpus = new List<GpuSpec>
+        {
+            new GpuSpec(vendorId: AmdVendorId, primaryDriverVersion: null),
+            new GpuSpec(vendorId: IntelVendorId, primaryDriverVersion: IntelDriverVersion4552)
+        };
+
+        public const uint AmdVendorId = 0x1002;
+        public const uint IntelVendorId = 0x8086;
+        public const string IntelDriverVersion4552 = "31.0.101.4552";
+
+        /// <summary>
+        /// Determines what GPU is preferable among the given adapters that support Vulkan
+        /// and match a supported GPU. The adapter with the overridden LUID comes first,
+        /// then discrete GPUs are preferred.
+        /// If there are no such GPUs, we'll return NULL.
+        /// </summary>
+        public static GpuAdapter? GetBestRenderingGpu(
+            IList<GpuAdapter> adapters,
+            long? vulkanDeviceOverrideLuid,
+            MatchLevel minimumMatchLevel = MatchLevel.VendorAndDriverMatch
+        ) {
+            var vulkanCapableGpus = adapters
+                .Where(x => x.SupportsVulkan && SupportedGpus.Any(compatibleGpu => compatibleGpu.IsMatch(x.VendorId, x.DriverVersion, minimumMatchLevel)));
+            var order = vulkanCapableGpus
+                .OrderBy(a => a, new NexusGpuComparer(vulkanDeviceOverrideLuid))
+                .ToArray();
+            if (!order.Any()) {
+                return null;
+            }
+            var gpu = order.First();
+            return gpu;
+        }
+        private class NexusGpuComparer : IComparer<GpuAdapter>
+        {
+            private long? _luidOverride;
+
+            public NexusGpuComparer(long? luidOverride)
+            {
+                _luidOverride = luidOverride;
+            }
+
+            public int Compare(GpuAdapter gpuA, GpuAdapter gpuB)
+            {
+                // Prefer specific LUID if provided.
+                if (_luidOverride.HasValue && gpuA.Luid == _luidOverride.Value)
+                {
+                    return -1;
+                }
+                if (_luidOverride.HasValue && gpuB.Luid == _luidOverride.Value)
+                {
+                    return 1;
+                }
+                // Prefer discrete GPU.
+                return gpuB.Discrete.CompareTo(gpuA.Discrete);
+            }
+        }
+
+        public static string GetRequiredDriverVersion(uint vendorId)
+        {
+            var gpuSpecListForTheGivenVendor = SupportedGpus.Where(spec => spec.VendorId == vendorId).ToList();
+
+            return gpuSpecListForTheGivenVendor.Count == 0
+                ? null
+                : gpuSpecListForTheGivenVendor.First().PrimaryDriverVersion;
+        }
+
+        public enum MatchLevel
+        {
+            AtLeastVendorMatch,
+            VendorAndDriverMatch
+        }
+
+        public struct GpuSpec
+        {
+            public readonly uint VendorId;
+            public readonly string PrimaryDriverVersion;
+
+            public GpuSpec(uint vendorId, string primaryDriverVersion)
+            {
+                this.VendorId = vendorId;
+                this.PrimaryDriverVersion = primaryDriverVersion;
+            }
+
+            public bool IsMatch(uint vendorId, string driverVersion, MatchLevel matchLevel)
+            {
+                if (vendorId != this.VendorId)
+                {
+                    return false;
+                }
+
+                var foundMatch = false;
+                switch (matchLevel)
+                {
+                    case MatchLevel.AtLeastVendorMatch:
+                        foundMatch = true;
+                        break;
+                    case MatchLevel.VendorAndDriverMatch:
+                        foundMatch = string.IsNullOrEmpty(this.PrimaryDriverVersion) || this.PrimaryDriverVersion == driverVersion;
+                        break;
+                    default:
+                        throw new InvalidOperationException();
+                }
+                return foundMatch;
+            }
+        }
+
+        private static readonly Logger _log = Logger.ForEnclosingType();
+    }
+}

@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using System.Linq;
+using Google.Draroro.Utils;
+
+namespace Google.Draroro.HardwareInfo
+{
+    public readonly struct PageFile
+    {
+        public PageFile(string name, bool isSystemManaged, uint maximumSizeMb, uint usageMb, uint allocatedMb)
+        {
+            Name = name;
+            IsSystemManaged = isSystemManaged;
+            MaximumSizeMb = maximumSizeMb;
+            UsageMb = usageMb;
+            AllocatedMb = allocatedMb;
+        }
+
+        public string Name { get; }
+        public bool IsSystemManaged { get; }
+        public uint MaximumSizeMb { get; }
+        public uint UsageMb { get; }
+        public uint AllocatedMb { get; }
+    }
+
+
+    public readonly struct PageFileState
+    {
+        public PageFileState(
+            IList<PageFileUsageEntry> pageFileUsageEntries,
+            IList<PageFileSettingEntry> pageFileSettingEntries,
+            bool isAutomaticManagedPageFile
+        )
+        {
+            if (pageFileUsageEntries.Count == pageFileSettingEntries.Count)
+            {
+                var usages = Require.NotNull(pageFileUsageEntries);
+                var settings = Require.NotNull(pageFileSettingEntries);
+                var pageFiles = usages
+                    .Join(settings,
+                        pageFileUsage => pageFileUsage.Name.ToLower(),
+                        pageFileEntry => pageFileEntry.Name.ToLower(),
+                        (pageFileUsage, pageFileSetting)
+                            => new PageFile(
+                                name: pageFileUsage.Name,
+                                isSystemManaged: pageFileSetting.MaximumSizeMb == 0,
+                                maximumSizeMb: pageFileSetting.MaximumSizeMb ?? 0,
+                                usageMb: pageFileUsage.CurrentUsageMb ?? 0,
+                                allocatedMb: pageFileUsage.AllocatedBaseSizeMb ?? 0));
+
+                PageFiles = pageFiles.ToList();
+            }
+            else
+            {
+                var usages = Require.NotNull(pageFileUsageEntries);
+                var pageFiles = usages
+                    .Select(pageFileUsage
+                        => new PageFile(
+                            name: pageFileUsage.Name,
+                            isSystemManaged: true,
+                            maximumSizeMb: 0,
+                            usageMb: pageFileUsage.CurrentUsageMb ?? 0,
+                            allocatedMb: pageFileUsage.AllocatedBaseSizeMb ?? 0));
+                PageFiles = pageFiles.ToList();
+            }
+
+            IsAutomaticManagedPageFile = isAutomaticManagedPageFile
+                ? isAutomaticManagedPageFile
+                : PageFiles.Any(pageFile => pageFile.IsSystemManaged);
+        }
+
+        public bool IsAutomaticManagedPageFile { get; }
+        public IList<PageFile> PageFiles { get; }
+
+    }
+}

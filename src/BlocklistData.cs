@@ -1,3 +1,5 @@
+using DriverCompareOp = Google.Draroro.HardwareInfo.GraphicsDriverBlockStrategy.DriverCompareOp;
+
 namespace Google.Draroro.HardwareInfo
 {
     internal struct BlocklistData

@@ -4,13 +4,18 @@ using Google.Play.Games.Logging;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public readonly struct CpuEntry
+    public class CpuEntry
     {
+        public CpuEntry()
+        {
+        }
+
         public static readonly Logger _log = Logger.ForEnclosingType();
 
         public CpuEntry(IReadOnlyDictionary<string, object> processor)
         {
-            CpuManufacturer = (string)processor?.GetOrNull("Manufacturer");
+            CpuManufacturerString = (string)processor?.GetOrNull("Manufacturer");
+            CpuManufacturer = CpuEntryUtil.ParseCpuManufacturer(CpuManufacturerString);
             CpuVersion = (string)processor?.GetOrNull("Name");
             NumCores = (uint?)processor?.GetOrNull("NumberOfCores");
             NumLogicalProcessors = (uint?)processor?.GetOrNull("NumberOfLogicalProcessors");
@@ -36,27 +41,35 @@ namespace Google.Draroro.HardwareInfo
             }
         }
 
-        public string CpuManufacturer { get; }
+        public string CpuManufacturerString { get; set; }
 
-        public string CpuVersion { get; }
+        public CpuManufacturer CpuManufacturer { get; set; }
 
-        public uint? NumCores { get; }
+        public string CpuVersion { get; set; }
 
-        public uint? NumLogicalProcessors { get; }
+        public uint? NumCores { get; set; }
 
-        public uint? CurrentClockSpeedMhz { get; }
+        public uint? NumLogicalProcessors { get; set; }
 
-        public uint? MaxClockSpeedMhz { get; }
+        public uint? CurrentClockSpeedMhz { get; set; }
 
-        public TriState IsVirtualizationEnabled { get; }
+        public uint? MaxClockSpeedMhz { get; set; }
 
-        public TriState HasSecondLevelAddressTranslation { get; }
+        public TriState IsVirtualizationEnabled { get; set; }
 
-        public ulong? ProcessorId { get; }
+        public TriState HasSecondLevelAddressTranslation { get; set; }
 
-        public uint? ProcessorFamily { get; }
+        public ulong? ProcessorId { get; set; }
 
-        public uint? ProcessorModel { get; }
+        public uint? ProcessorFamily { get; set; }
+
+        public uint? ProcessorModel { get; set; }
+
+        public bool HasNumCores => NumCores.HasValue;
+
+        public bool HasNumLogicalProcessors => NumLogicalProcessors.HasValue;
+
+        public bool HasProcessorId => ProcessorId.HasValue;
 
         private static void ParseProcessorId(ulong processorId, out uint family, out uint model)
         {

@@ -57,7 +57,7 @@ namespace Google.Draroro.HardwareInfo
         public IEnumerable<VolumeInfo> GetFixedVolumeInfo()
         {
             _serialToVolumeInfo = _driveInfoProvider.GetDrives()
-                .Where(d => d.DriveType == DriveType.Fixed && d.IsReady)
+                .Where(d => d.DriveType == System.IO.DriveType.Fixed && d.IsReady)
                 .Where(d => _driveInfoProvider.GetVolumeBusType(d) switch
                 {
                     BusType.Ata or

@@ -42,6 +42,7 @@ namespace Google.Draroro.HardwareInfo
             supportsVulkan: gpu.SupportsVulkan,
             driverTooOldForVulkan: gpu.DriverCurrentness == GpuAdapter.DriverCurrentnessStatus.Ancient)
         {
+            NexusCabFile = gpu.NexusCabFile;
         }
 
         public long AdapterLuid { get; }
@@ -64,5 +65,7 @@ namespace Google.Draroro.HardwareInfo
 
         /// <summary> If true, device supports vulkan, but the driver is very old, so is likely to be buggy. </summary>
         public bool DriverTooOldForVulkan { get; }
+
+        public string? NexusCabFile { get; }
     }
 }

@@ -1,24 +1,13 @@
 #pragma warning disable CA1515 // Consider making public types internal
 
 using System;
-using HardwareCompatibilityLib;
+using static Google.Draroro.HardwareInfo.HardwareCompatibilityLib;
 using Google.Play.Games.Logging;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public readonly struct GpuAdapter
+    public readonly partial record struct GpuAdapter
     {
-        private static readonly Logger _log = Logger.ForEnclosingType();
-
-        public enum DriverCurrentnessStatus
-        {
-            Unknown = 0,
-            Ancient = 1,
-            Outdated = 2,
-            OlderThanOs = 3,
-            Current = 4,
-        }
-
         private static TriState IsDiscreteGpu(Adapter adapter, VulkanDeviceProperties vulkan, bool integratedGpuFound)
         {
             if (vulkan == null)
@@ -163,42 +152,5 @@ namespace Google.Draroro.HardwareInfo
             Discrete = IsDiscreteGpu(adapter, vulkan, false);
             Preferred = IsPreferredGpu(vulkan, false);
         }
-
-        public string Name { get; }
-
-        public long Luid { get; }
-
-        public uint DeviceId { get; }
-
-        public uint VendorId { get; }
-
-        public string Vendor { get; }
-
-        public ulong DedicatedSystemMemory { get; }
-
-        public ulong DedicatedVideoMemory { get; }
-
-        public bool Software { get; }
-
-        public bool Uma { get; }
-
-        public VulkanDeviceProperties DeviceProperties { get; }
-
-        public string DriverVersion { get; }
-
-        public TriState Discrete { get; }
-
-        public TriState Preferred { get; }
-
-        public bool GuestAngleSupported { get; }
-
-        public bool VulkanBlocklisted { get; }
-
-        /// <summary> determines if we should trust Vulkan when reporting that the hardware supports it. </summary>
-        public bool SupportsVulkan => GuestAngleSupported && !VulkanBlocklisted;
-
-        public ulong OutputCount { get; }
-
-        public DriverCurrentnessStatus DriverCurrentness { get; }
     }
 }

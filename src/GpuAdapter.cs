@@ -15,7 +15,7 @@ namespace Google.Draroro.HardwareInfo
   /// <summary>
   /// Information on a GPU Adapter on the device.
   /// </summary>
-  public readonly record struct GpuAdapter
+  public readonly partial record struct GpuAdapter
   {
     private static readonly Logger _log = Logger.ForEnclosingType();
 

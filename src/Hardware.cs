@@ -6,8 +6,12 @@ namespace Google.Draroro.HardwareInfo
 {using System.Collections.Generic;
 
 /// <summary>A RAM entry.</summary>
-public readonly struct MemoryEntry
+public class MemoryEntry
 {
+	public MemoryEntry()
+	{
+	}
+
 	/// <summary>Initialises a new instance of the <see cref="MemoryEntry" /> struct.</summary>
 	/// <param name="physicalMemory">The physical memory.</param>
 	public MemoryEntry(IReadOnlyDictionary<string, object>? physicalMemory)
@@ -22,18 +26,22 @@ public readonly struct MemoryEntry
 	}
 
 	/// <summary>Gets the part number.</summary>
-	public string? PartNumber { get; }
+	public string? PartNumber { get; set; }
 
 	/// <summary>Gets the configured clock speed.</summary>
-	public uint? ConfiguredClockSpeed { get; }
+	public uint? ConfiguredClockSpeed { get; set; }
 
 	/// <summary>Gets the capacity bytes.</summary>
-	public ulong? CapacityBytes { get; }
+	public ulong? CapacityBytes { get; set; }
 }
 
 /// <summary>A Motherboard entry.</summary>
-public readonly struct MotherboardEntry
+public class MotherboardEntry
 {
+	public MotherboardEntry()
+	{
+	}
+
 	/// <summary>Initialises a new instance of the <see cref="MotherboardEntry" /> struct.</summary>
 	/// <param name="win32BaseBoard">The base board.</param>
 	public MotherboardEntry(IReadOnlyDictionary<string, object>? win32BaseBoard)
@@ -44,9 +52,9 @@ public readonly struct MotherboardEntry
 	}
 
 	/// <summary>Gets the manufacturer.</summary>
-	public string? Manufacturer { get; }
+	public string? Manufacturer { get; set; }
 
 	/// <summary>Gets the product.</summary>
-	public string? Product { get; }
+	public string? Product { get; set; }
 }
 }

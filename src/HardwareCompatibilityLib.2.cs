@@ -6,26 +6,10 @@ using Google.Draroro.Utils;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public class HardwareCompatibilityLib
+    public partial class HardwareCompatibilityLib
     {
         private const string DLL = "hardware_compatibility.dll";
-        private static readonly Logger _log = Logger.ForTag("HardwareInfo");
-
-        private static readonly Dictionary<uint, Adapter?> _rawAdapterCache = new Dictionary<uint, Adapter?>();
-
-        private static readonly Dictionary<uint, string> _vendorIdToName = new Dictionary<uint, string>
-        {
-            {0x1002, "AMD"},
-            {0x1010, "Imagination Technologies"},
-            {0x1022, "AMD"},
-            {0x10DE, "Nvidia"},
-            {0x13B5, "ARM"},
-            {0x1414, "Microsoft"},
-            {0x163C, "Intel"},
-            {0x5143, "Qualcomm"},
-            {0x8086, "Intel"},
-            {0x8087, "Intel"}
-        };
+        private static readonly Dictionary<uint, Adapter?> _adapterCache = new Dictionary<uint, Adapter?>();
 
         [DllImport(DLL, CallingConvention = CallingConvention.Cdecl)]
         private static extern int adapter_count(ref uint count);
@@ -78,7 +62,7 @@ namespace Google.Draroro.HardwareInfo
         }
 
         [DllImport(DLL, CallingConvention = CallingConvention.Cdecl)]
-        private static extern int get_cpuid(uint function, ref Cpuid cpuid);
+        private static extern int get_cpuid(uint function, uint subfunction, ref Cpuid cpuid);
 
         public static uint? AdapterCount()
         {
@@ -94,9 +78,9 @@ namespace Google.Draroro.HardwareInfo
 
         internal static Adapter? GetAdapter(uint index)
         {
-            using (Lock.On(_rawAdapterCache))
+            using (Lock.On(_adapterCache))
             {
-                if (_rawAdapterCache.TryGetValue(index, out Adapter? adapter))
+                if (_adapterCache.TryGetValue(index, out Adapter? adapter))
                 {
                     return adapter;
                 }
@@ -108,7 +92,7 @@ namespace Google.Draroro.HardwareInfo
                     if (result != 0)
                     {
                         _log.Warn($"Failed to get gpu adapter: 0x{result:X}");
-                        _rawAdapterCache[index] = null;
+                        _adapterCache[index] = null;
                         return null;
                     }
 
@@ -127,7 +111,7 @@ namespace Google.Draroro.HardwareInfo
                         OutputCount = rawAdapter.OutputCount
                     };
 
-                    _rawAdapterCache[index] = adapter;
+                    _adapterCache[index] = adapter;
 
                     return adapter;
                 }
@@ -137,7 +121,7 @@ namespace Google.Draroro.HardwareInfo
 
                     if (!(ex is AccessViolationException))
                     {
-                        _rawAdapterCache[index] = null;
+                        _adapterCache[index] = null;
                     }
 
                     return null;
@@ -149,26 +133,9 @@ namespace Google.Draroro.HardwareInfo
         {
             Cpuid id = default;
 
-            get_cpuid(function, ref id);
+            get_cpuid(function, 0, ref id);
 
             return id;
-        }
-
-        private static string GetVendorName(uint vendorId)
-        {
-            if (!_vendorIdToName.TryGetValue(vendorId, out string name))
-            {
-                return "Unknown";
-            }
-
-            return name;
-        }
-
-        private static string ConvertToStringAndFree(IntPtr ptr)
-        {
-            var res = Marshal.PtrToStringAnsi(ptr);
-            Marshal.FreeCoTaskMem(ptr);
-            return res;
         }
     }
 }

@@ -16,7 +16,7 @@ using Google.Play.Games.Logging;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public class HardwareCompatibilityLib : IHardwareCompatibilityLib
+    public partial class HardwareCompatibilityLib : IHardwareCompatibilityLib
     {
         /// <summary>
         /// Logs under the fixed "HardwareInfo" tag rather than the class name.

@@ -13,8 +13,12 @@ using System.Linq;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public readonly struct AudioDeviceEntry
+    public class AudioDeviceEntry
     {
+        public AudioDeviceEntry()
+        {
+        }
+
         /// <summary>
         /// The device and its driver come from two separate bags, and either may be null on its
         /// own, which leaves only that half of the properties null.
@@ -36,25 +40,29 @@ namespace Google.Draroro.HardwareInfo
             DriverProviderName = (string?)driverEntry?.GetOrNull("DriverProviderName");
         }
 
-        public string? DeviceManufacturer { get; }
+        public string? DeviceManufacturer { get; set; }
 
-        public string? DeviceName { get; }
+        public string? DeviceName { get; set; }
 
-        public string? Status { get; }
+        public string? Status { get; set; }
 
-        public ushort? StatusInfo { get; }
+        public ushort? StatusInfo { get; set; }
 
-        public uint? ConfigManagerErrorCode { get; }
+        public uint? ConfigManagerErrorCode { get; set; }
 
-        public string? DriverName { get; }
+        public string? DriverName { get; set; }
 
-        public string? DriverVersion { get; }
+        public string? DriverVersion { get; set; }
 
-        public string? DriverProviderName { get; }
+        public string? DriverProviderName { get; set; }
     }
 
-    public readonly struct BiosEntry
+    public class BiosEntry
     {
+        public BiosEntry()
+        {
+        }
+
         public BiosEntry(IReadOnlyDictionary<string, object>? bios)
         {
             Manufacturer = (string)bios?.GetOrNull("Manufacturer");
@@ -66,17 +74,21 @@ namespace Google.Draroro.HardwareInfo
             Versions = (string[])bios?.GetOrNull("BIOSVersion");
         }
 
-        public string? Manufacturer { get; }
+        public string? Manufacturer { get; set; }
 
-        public string? DefaultVersion { get; }
+        public string? DefaultVersion { get; set; }
 
-        public string? SmBiosVersion { get; }
+        public string? SmBiosVersion { get; set; }
 
-        public string[]? Versions { get; }
+        public string[]? Versions { get; set; }
     }
 
-    public readonly struct ComputerSystem
+    public class ComputerSystem
     {
+        public ComputerSystem()
+        {
+        }
+
         public ComputerSystem(IReadOnlyDictionary<string, object>? computerSystem)
         {
             Manufacturer = (string?)computerSystem?.GetOrNull("Manufacturer");
@@ -87,45 +99,21 @@ namespace Google.Draroro.HardwareInfo
             AutomaticManagedPageFile = Retriever.ToTriState((bool?)computerSystem?.GetOrNull("AutomaticManagedPagefile"));
         }
 
-        public string? Manufacturer { get; }
+        public string? Manufacturer { get; set; }
 
-        public string? Model { get; }
+        public string? Model { get; set; }
 
-        public TriState AutomaticManagedPageFile { get; }
+        public TriState AutomaticManagedPageFile { get; set; }
     }
 
     /// <summary>
     /// Object capturing all disk-level information.
     /// </summary>
-    public readonly struct DiskEntry
+    public class DiskEntry
     {
-        public enum BusType
+        public DiskEntry()
         {
-            Unknown = 0,
-            Scsi,
-            Atapi,
-            Ata,
-            Type1394,
-            Ssa,
-            FibreChannel,
-            Usb,
-            Raid,
-            Iscsi,
-            Sas,
-            Sata,
-            Sd,
-            Mmc,
-            FileBackedVirtual,
-            StorageSpaces,
-            Nvme,
-        }
-
-        public enum MediaType
-        {
-            Unknown = 0,
-            Ssd,
-            Hdd,
-            Scm,
+            DriveLetters = new List<string>();
         }
 
         public DiskEntry(IReadOnlyDictionary<string, object>? physicalDisk, ILookup<string, string> deviceIdToDriveLetters)
@@ -180,26 +168,30 @@ namespace Google.Draroro.HardwareInfo
             _ => BusType.Unknown
         };
 
-        public string? Name { get; }
+        public string? Name { get; set; }
 
         /// <summary>
         /// StringEnumConverter writes the enum's name, such as "Ssd", instead of its number.
         /// </summary>
         [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
-        public MediaType Media { get; }
+        public MediaType Media { get; set; }
 
         [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
-        public BusType Bus { get; }
+        public BusType Bus { get; set; }
 
-        public ulong? DiskSizeBytes { get; }
+        public ulong? DiskSizeBytes { get; set; }
 
-        public string? DeviceId { get; }
+        public string? DeviceId { get; set; }
 
-        public IReadOnlyCollection<string> DriveLetters { get; }
+        public IReadOnlyCollection<string> DriveLetters { get; set; }
     }
 
-    public readonly struct DiskVolumeEntry
+    public class DiskVolumeEntry
     {
+        public DiskVolumeEntry()
+        {
+        }
+
         public DiskVolumeEntry(IReadOnlyDictionary<string, object>? win32Volume)
         {
             // Removes trailing colons, so "C:" is stored as "C". A null value stays null.
@@ -210,22 +202,26 @@ namespace Google.Draroro.HardwareInfo
             FreeSpace = (ulong?)win32Volume?.GetOrNull("FreeSpace");
         }
 
-        public string? DriveLetter { get; }
+        public string? DriveLetter { get; set; }
 
-        public string? DeviceId { get; }
+        public string? DeviceId { get; set; }
 
-        public string? FileSystem { get; }
+        public string? FileSystem { get; set; }
 
-        public ulong? Capacity { get; }
+        public ulong? Capacity { get; set; }
 
-        public ulong? FreeSpace { get; }
+        public ulong? FreeSpace { get; set; }
     }
 
     /// <summary>
     /// Object capturing all GPU-level information.
     /// </summary>
-    public readonly struct GpuEntry
+    public class GpuEntry
     {
+        public GpuEntry()
+        {
+        }
+
         public GpuEntry(
             IReadOnlyDictionary<string, object>? videoController)
         {
@@ -236,12 +232,16 @@ namespace Google.Draroro.HardwareInfo
             Manufacturer = (string?)videoController?.GetOrNull("AdapterCompatibility");
         }
 
-        public string? Name { get; }
+        public string? Name { get; set; }
 
-        public string? DriverVersion { get; }
+        public string? DriverVersion { get; set; }
 
-        public uint? AdapterRamBytes { get; }
+        public uint? AdapterRamBytes { get; set; }
 
-        public string? Manufacturer { get; }
+        public string? Manufacturer { get; set; }
+
+        public uint VendorId { get; set; }
+
+        public uint DeviceId { get; set; }
     }
 }

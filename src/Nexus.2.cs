@@ -5,7 +5,7 @@ using Google.Play.Games.Logging;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public sealed class Nexus
+    public sealed partial class Nexus
     {
         public static readonly IList<GpuSpec> SupportedGpus = new List<GpuSpec>
         {
@@ -39,55 +39,21 @@ namespace Google.Draroro.HardwareInfo
             var gpu = order.First();
             return gpu;
         }
-        private class NexusGpuComparer : IComparer<GpuAdapter>
-        {
-            private long? _luidOverride;
-
-            public NexusGpuComparer(long? luidOverride)
-            {
-                _luidOverride = luidOverride;
-            }
-
-            public int Compare(GpuAdapter gpuA, GpuAdapter gpuB)
-            {
-                // Prefer specific LUID if provided.
-                if (_luidOverride.HasValue && gpuA.Luid == _luidOverride.Value)
-                {
-                    return -1;
-                }
-                if (_luidOverride.HasValue && gpuB.Luid == _luidOverride.Value)
-                {
-                    return 1;
-                }
-                // Prefer discrete GPU.
-                return gpuB.Discrete.CompareTo(gpuA.Discrete);
-            }
-        }
-
         public static string GetRequiredDriverVersion(uint vendorId)
         {
             var gpuSpecListForTheGivenVendor = SupportedGpus.Where(spec => spec.VendorId == vendorId).ToList();
 
             return gpuSpecListForTheGivenVendor.Count == 0
                 ? null
-                : gpuSpecListForTheGivenVendor.First().PrimaryDriverVersion;
+                : gpuSpecListForTheGivenVendor.First().PrimaryDriverVersion?.ToString();
         }
 
-        public enum MatchLevel
+        public readonly partial struct GpuSpec
         {
-            AtLeastVendorMatch,
-            VendorAndDriverMatch
-        }
-
-        public struct GpuSpec
-        {
-            public readonly uint VendorId;
-            public readonly string PrimaryDriverVersion;
-
             public GpuSpec(uint vendorId, string primaryDriverVersion)
             {
                 this.VendorId = vendorId;
-                this.PrimaryDriverVersion = primaryDriverVersion;
+                this.PrimaryDriverVersion = primaryDriverVersion == null ? null : new Version(primaryDriverVersion);
             }
 
             public bool IsMatch(uint vendorId, string driverVersion, MatchLevel matchLevel)
@@ -104,7 +70,7 @@ namespace Google.Draroro.HardwareInfo
                         foundMatch = true;
                         break;
                     case MatchLevel.VendorAndDriverMatch:
-                        foundMatch = string.IsNullOrEmpty(this.PrimaryDriverVersion) || this.PrimaryDriverVersion == driverVersion;
+                        foundMatch = this.PrimaryDriverVersion == null || this.PrimaryDriverVersion.ToString() == driverVersion;
                         break;
                     default:
                         throw new InvalidOperationException();
@@ -113,6 +79,5 @@ namespace Google.Draroro.HardwareInfo
             }
         }
 
-        private static readonly Logger _log = Logger.ForEnclosingType();
     }
 }

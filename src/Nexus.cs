@@ -16,7 +16,7 @@ using Google.Play.Games.Logging;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public sealed class Nexus
+    public sealed partial class Nexus
     {
         /// <summary>
         /// Returns null when no adapter passes the spec check, including when adapters is empty.
@@ -168,7 +168,7 @@ namespace Google.Draroro.HardwareInfo
         /// version, plus an optional deny list of versions that are refused even when they are new
         /// enough; a null deny list refuses none.
         /// </summary>
-        public readonly struct GpuSpec
+        public readonly partial struct GpuSpec
         {
             public readonly uint VendorId;
             private readonly bool _builtInCab;

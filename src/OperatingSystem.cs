@@ -13,20 +13,19 @@ namespace Google.Draroro.HardwareInfo
         {
             MajorVersion = majorVersion;
             MinorVersion = minorVersion;
-            Version = $"{MajorVersion}.{MinorVersion}";
             Build = build;
             Is64Bit = is64Bit;
             ProductName = productName;
             BuildLab = buildLab;
         }
 
-        public int MajorVersion { get; }
-        public int MinorVersion { get; }
-        public string Version { get; }
-        public int Build { get; }
-        public bool Is64Bit { get; }
-        public string ProductName { get; }
-        public string BuildLab { get; }
+        public int MajorVersion { get; init; }
+        public int MinorVersion { get; init; }
+        public string Version => $"{MajorVersion}.{MinorVersion}";
+        public int Build { get; init; }
+        public bool Is64Bit { get; init; }
+        public string ProductName { get; init; }
+        public string BuildLab { get; init; }
 
         internal static OperatingSystem GetOperatingSystem()
         {

@@ -11,8 +11,12 @@ namespace Google.Draroro.HardwareInfo
     /// the adequate page file size depending on the system needs.
     /// </summary>
     /// <see cref="PageFileUsageEntry"/>
-    public readonly struct PageFileSettingEntry
+    public class PageFileSettingEntry
     {
+        public PageFileSettingEntry()
+        {
+        }
+
         public PageFileSettingEntry(IReadOnlyDictionary<string, object> pageFileSetting)
         {
             Name = (string)(pageFileSetting != null ? Retriever.GetOrNull(pageFileSetting, "Name") : null);
@@ -20,11 +24,13 @@ namespace Google.Draroro.HardwareInfo
             MaximumSizeMb = (uint?)(pageFileSetting != null ? Retriever.GetOrNull(pageFileSetting, "MaximumSize") : null);
         }
 
-        public string Name { get; }
+        public string Name { get; set; }
         // The starting size of the paging file in MB
-        public uint? InitialSizeMb { get; }
+        public uint? InitialSizeMb { get; set; }
         // The maximum size of the paging file in MB. If this value is 0, the system pages as efficiently as possible but might run out of memory.
-        public uint? MaximumSizeMb { get; }
+        public uint? MaximumSizeMb { get; set; }
+
+        public bool HasMaximumSizeMb => MaximumSizeMb.HasValue;
 
         /// <summary>
         /// True when the maximum size is reported as 0, i.e. the system handles the page file size

@@ -4,8 +4,12 @@ using Google.Draroro.Utils;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public readonly struct PageFile
+    public class PageFile
     {
+        public PageFile()
+        {
+        }
+
         public PageFile(string name, bool isSystemManaged, uint maximumSizeMb, uint usageMb, uint allocatedMb)
         {
             Name = name;
@@ -15,16 +19,20 @@ namespace Google.Draroro.HardwareInfo
             AllocatedMb = allocatedMb;
         }
 
-        public string Name { get; }
-        public bool IsSystemManaged { get; }
-        public uint MaximumSizeMb { get; }
-        public uint UsageMb { get; }
-        public uint AllocatedMb { get; }
+        public string Name { get; set; }
+        public bool IsSystemManaged { get; set; }
+        public uint MaximumSizeMb { get; set; }
+        public uint UsageMb { get; set; }
+        public uint AllocatedMb { get; set; }
     }
 
 
-    public readonly struct PageFileState
+    public class PageFileState
     {
+        public PageFileState()
+        {
+        }
+
         public PageFileState(
             IList<PageFileUsageEntry> pageFileUsageEntries,
             IList<PageFileSettingEntry> pageFileSettingEntries,
@@ -68,8 +76,8 @@ namespace Google.Draroro.HardwareInfo
                 : PageFiles.Any(pageFile => pageFile.IsSystemManaged);
         }
 
-        public bool IsAutomaticManagedPageFile { get; }
-        public IList<PageFile> PageFiles { get; }
+        public bool IsAutomaticManagedPageFile { get; set; }
+        public List<PageFile> PageFiles { get; set; } = new List<PageFile>();
 
     }
 }

@@ -22,7 +22,7 @@ namespace Google.Draroro.HardwareInfo
             // managed when it has a maximum size and that size is 0.
             if (pageFileUsageEntries.Count == pageFileSettingEntries.Count)
             {
-                pageFileState.PageFiles.Add(Require.NotNull(pageFileUsageEntries).Join(
+                pageFileState.PageFiles.AddRange(Require.NotNull(pageFileUsageEntries).Join(
                                                           Require.NotNull(pageFileSettingEntries),
                                                           pageFileUsage => pageFileUsage.Name.ToLower(),
                                                           pageFileEntry => pageFileEntry.Name.ToLower(),
@@ -31,7 +31,7 @@ namespace Google.Draroro.HardwareInfo
                                                               Name = pageFileUsage.Name,
                                                               IsSystemManaged = pageFileSetting.HasMaximumSizeMb
                                                                                 && pageFileSetting.MaximumSizeMb == 0,
-                                                              MaximumSizeMb = pageFileSetting.MaximumSizeMb,
+                                                              MaximumSizeMb = pageFileSetting.MaximumSizeMb ?? 0,
                                                               UsageMb = pageFileUsage.CurrentUsageMb ?? default,
                                                               AllocatedMb = pageFileUsage.AllocatedBaseSizeMb ?? default
                                                           }).ToList()
@@ -42,7 +42,7 @@ namespace Google.Draroro.HardwareInfo
                 // When the counts differ, the settings are ignored and every usage entry is
                 // treated as system managed with no maximum. Example: two usage entries and one
                 // setting give two PageFiles, both system managed.
-                pageFileState.PageFiles.Add(Require.NotNull(pageFileUsageEntries).Select(pageFileUsage => new PageFile
+                pageFileState.PageFiles.AddRange(Require.NotNull(pageFileUsageEntries).Select(pageFileUsage => new PageFile
                 {
                     Name = pageFileUsage.Name,
                     IsSystemManaged = true,

@@ -6,8 +6,12 @@ using System.Collections.Generic;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public readonly struct PageFileUsageEntry
+    public class PageFileUsageEntry
     {
+        public PageFileUsageEntry()
+        {
+        }
+
         /// <summary>
         /// A null dictionary leaves all three properties null. Values are unboxed by cast, so a
         /// value of any other type makes the cast throw.
@@ -19,8 +23,8 @@ namespace Google.Draroro.HardwareInfo
             CurrentUsageMb = (uint?)pageFileUsage?.GetOrNull("CurrentUsage");
         }
 
-        public string? Name { get; }
-        public uint? AllocatedBaseSizeMb { get; }
-        public uint? CurrentUsageMb { get; }
+        public string? Name { get; set; }
+        public uint? AllocatedBaseSizeMb { get; set; }
+        public uint? CurrentUsageMb { get; set; }
     }
 }

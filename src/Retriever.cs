@@ -327,6 +327,76 @@ namespace Google.Draroro.HardwareInfo
         }
 
         /// <summary>
+        /// The first motherboard row, or an empty entry when there is none or the query fails.
+        /// </summary>
+        public static MotherboardEntry GetMotherboardEntryFromWmi()
+        {
+            TryGetMotherboardEntryFromWmi(out var motherboardEntry);
+            return motherboardEntry ?? new MotherboardEntry();
+        }
+
+        /// <summary>
+        /// The bare drive letter, such as "C", of the user's local application data folder.
+        /// </summary>
+        public static string GetUserDataDriveLetter()
+        {
+            var folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            return (System.IO.Path.GetPathRoot(folder) ?? "").TrimEnd('\\', ':');
+        }
+
+        /// <summary>
+        /// Every hardware adapter of the native library, joined by LUID with the properties of its
+        /// Vulkan device when backend calls are enabled, and rated by the driver strategies. Listing
+        /// the Vulkan devices may take fallbackTimeoutInMilliseconds; past that the adapters go
+        /// without Vulkan properties.
+        /// </summary>
+        public static List<GpuAdapter> GetGpuAdapters(bool backendCallsEnabled, uint fallbackTimeoutInMilliseconds)
+        {
+            var adapters = new List<HardwareCompatibilityLib.Adapter>();
+            var adapterCount = HardwareCompatibilityLib.AdapterCount() ?? 0;
+            for (uint i = 0; i < adapterCount; i++)
+            {
+                var adapter = HardwareCompatibilityLib.GetAdapter(i);
+                if (adapter.HasValue && !adapter.Value.Software)
+                {
+                    adapters.Add(adapter.Value);
+                }
+            }
+
+            var vulkanDevices = new List<VulkanDeviceProperties>();
+            if (backendCallsEnabled)
+            {
+                var devicesTask = Task.Run(() =>
+                {
+                    using var vulkan = new Vulkan.Factory(new VulkanDriverInfoProvider()).Create();
+                    return vulkan?.GetDevices().ToList() ?? new List<VulkanDeviceProperties>();
+                });
+                if (devicesTask.Wait(TimeSpan.FromMilliseconds(fallbackTimeoutInMilliseconds)))
+                {
+                    vulkanDevices = devicesTask.Result;
+                }
+                else
+                {
+                    _log.Warn($"Vulkan devices were not listed within {fallbackTimeoutInMilliseconds} ms.");
+                }
+            }
+
+            var integratedGpuFound = vulkanDevices.Any(d => !d.Discrete);
+            var currentnessStrategy = new GraphicsDriverCurrentnessStrategy();
+            var blockStrategy = new GraphicsDriverBlockStrategy();
+            return adapters.Select(adapter =>
+            {
+                var dxgiAdapterInfo = new DxgiAdapterInfo { Name = adapter.Name, DriverVersion = adapter.DriverVersion };
+                var vulkan = vulkanDevices.FirstOrDefault(d => d.UniqueIdentifier.Luid == adapter.Luid);
+                return new GpuAdapter(adapter, vulkan, integratedGpuFound,
+                    currentnessStrategy.GetDriverCurrentnessStatus(dxgiAdapterInfo))
+                {
+                    VulkanBlocklisted = blockStrategy.IsDeviceDriverBlocklisted(vulkan, dxgiAdapterInfo),
+                };
+            }).ToList();
+        }
+
+        /// <summary>
         /// Returns null when there is no row or the property is absent. The cast unboxes the raw
         /// WMI value, so a value of another numeric type throws and is logged as a failure.
         /// </summary>
@@ -476,7 +546,7 @@ namespace Google.Draroro.HardwareInfo
             // Each module is rounded down to whole MB before summing, so two 8 GiB modules give
             // 8192 + 8192 = 16384. If the WMI getter failed, it returned an empty list and the sum
             // is 0.
-            var ramSizeMb = GetMemoryEntriesFromWmi().Sum(m => (int)m.CapacityBytes.BytesToMegabytes());
+            var ramSizeMb = GetMemoryEntriesFromWmi().Sum(m => (int)m.CapacityBytes.GetValueOrDefault().BytesToMegabytes());
             if (ramSizeMb == 0)
             {
                 _log.Warn($"Could not read memory size from WMI. Returning 0.");
@@ -675,13 +745,13 @@ namespace Google.Draroro.HardwareInfo
                 Convert.ToInt32(cpu.HasNumCores ? cpu.NumCores : 1u),
                 Convert.ToInt32(cpu.HasNumLogicalProcessors ? cpu.NumLogicalProcessors : 1u),
                 ramSizeMb,
-                virtIsEnabled: cpu.IsVirtualizationEnabled == TriState.Yes,
-                isSla: cpu.HasSecondLevelAddressTranslation == TriState.Yes,
-                isWhpx: isWhpxPresent == TriState.Yes,
-                slowestDriveType: slowestDriveType,
-                userAppDataFolderDriveFreeSpaceMb: userAppDataFolderDriveFreeSpaceMB,
-                isAdmin: isCurrentUserAdmin,
-                cardSpecs: displayCardSpecs);
+                cpu.IsVirtualizationEnabled == TriState.Yes,
+                cpu.HasSecondLevelAddressTranslation == TriState.Yes,
+                isWhpxPresent == TriState.Yes,
+                slowestDriveType,
+                userAppDataFolderDriveFreeSpaceMB,
+                isCurrentUserAdmin,
+                displayCardSpecs);
 
             // One multi-part log line listing every summary field, for diagnosing compatibility
             // decisions from logs.
@@ -1035,7 +1105,7 @@ namespace Google.Draroro.HardwareInfo
             Set<string>(properties, "Manufacturer", v => entry.Manufacturer = v);
             Set<string>(properties, "Version", v => entry.DefaultVersion = v);
             Set<string>(properties, "SMBIOSBIOSVersion", v => entry.SmBiosVersion = v);
-            Set<string[]>(properties, "BIOSVersion", v => entry.Versions.Add(v));
+            Set<string[]>(properties, "BIOSVersion", v => entry.Versions = v);
 
             return entry;
         }
@@ -1051,7 +1121,7 @@ namespace Google.Draroro.HardwareInfo
             var audioProps = Require.NotNull(audioWmiObject).GetKeyValuePairs();
             var driverProps = Require.NotNull(driverWmiObject).GetKeyValuePairs();
             var entry = new AudioDeviceEntry();
-            Set<string>(audioProps, "Manufacturer", v => entry.Manufacturer = v);
+            Set<string>(audioProps, "Manufacturer", v => entry.DeviceManufacturer = v);
             Set<string>(audioProps, "Name", v => entry.DeviceName = v);
             Set<string>(audioProps, "Status", v => entry.Status = v);
             Set<string>(driverProps, "DriverName", v => entry.DriverName = v);
@@ -1107,7 +1177,7 @@ namespace Google.Draroro.HardwareInfo
             // above.
             entry.CpuManufacturer = CpuEntryUtil.ParseCpuManufacturer(entry.CpuManufacturerString);
 
-            if (entry.CpuManufacturer == CpuEntry.Types.Manufacturer.Unknown)
+            if (entry.CpuManufacturer == CpuManufacturer.Unknown)
             {
                 _log.Error($"Found unrecognized CPU vendor: ${entry.CpuManufacturerString}");
             }
@@ -1155,7 +1225,7 @@ namespace Google.Draroro.HardwareInfo
             if (!string.IsNullOrEmpty(entry.DeviceId) && deviceIdToDriveLetters != null &&
                 deviceIdToDriveLetters.Contains(entry.DeviceId))
             {
-                entry.DriveLetters.Add(deviceIdToDriveLetters[entry.DeviceId].ToList());
+                entry.DriveLetters = deviceIdToDriveLetters[entry.DeviceId].ToList();
             }
 
             return entry;

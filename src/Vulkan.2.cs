@@ -1,4 +1,5 @@
 using Evergine.Bindings.Vulkan;
+using DriverCompareOp = Google.Draroro.HardwareInfo.GraphicsDriverBlockStrategy.DriverCompareOp;
 using Google.Play.Games.Logging;
 using System;
 using System.Collections.Generic;
@@ -10,13 +11,8 @@ using System.Text;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public sealed partial class Vulkan : IDisposable
+    public sealed partial class Vulkan
     {
-        private static readonly Logger _log = Logger.ForEnclosingType();
-
-        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
-        private unsafe delegate void VkGetPhysicalDeviceProperties2KhrDelegate(VkPhysicalDevice physicalDevice, VkPhysicalDeviceProperties2* pProperties);
-
         // Explicit blocklist of
         // Intel integrated graphics cards with driver versions <= 23.20.16.5018
         private static readonly BlocklistData[] _blocklist = new BlocklistData[]{
@@ -35,15 +31,6 @@ namespace Google.Draroro.HardwareInfo
             },
         };
 
-        private static readonly string[] _requiredDeviceExtensions = new string[] {
-            "VK_KHR_dedicated_allocation",
-            "VK_KHR_external_memory",
-            "VK_KHR_external_memory_win32",
-            "VK_KHR_external_semaphore",
-            "VK_KHR_external_semaphore_win32",
-            "VK_KHR_swapchain"
-        };
-
         [DllImport("gfxstream_backend.dll", CallingConvention = CallingConvention.Cdecl,
                    EntryPoint = "stream_renderer_get_vulkan_supported_gpus")]
         private static extern bool GetVulkanSupportedGpus([Out][MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] VulkanGpuIdentifier[] vulkanGpuIdentifierPointer, ref uint length);
@@ -51,17 +38,6 @@ namespace Google.Draroro.HardwareInfo
         [DllImport("gfxstream_backend.dll", CallingConvention = CallingConvention.Cdecl,
                    EntryPoint = "stream_renderer_get_vulkan_best_gpu")]
         private static extern int GetBestRenderingGpu([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] VulkanGpuIdentifier[] vulkanGpuIdentifierPointer, uint length);
-
-        public readonly struct VulkanSupport
-        {
-            internal VulkanSupport(SupportLevel supportLevel, VulkanUnsupportedReason unsupportedReason)
-            {
-                SupportLevel = supportLevel;
-                UnsupportedReason = unsupportedReason;
-            }
-            public SupportLevel SupportLevel { get; }
-            public VulkanUnsupportedReason UnsupportedReason { get; }
-        }
 
         public static unsafe Vulkan? Create()
         {
@@ -88,10 +64,7 @@ namespace Google.Draroro.HardwareInfo
             return null;
         }
 
-        private readonly VkGetPhysicalDeviceProperties2KhrDelegate _vkGetPhysicalDeviceProperties2KhrPtr;
         private readonly uint _apiVersion;
-        private readonly VkInstance _instance;
-
         private Vulkan(uint apiVersion, VkInstance instance)
         {
             _apiVersion = apiVersion;
@@ -104,7 +77,7 @@ namespace Google.Draroro.HardwareInfo
         /// </summary>
         public static VulkanSupport CanSupportGuestAngleOnPreferredDevice()
         {
-            ICollection<GpuAdapter> devices = Retriever.GetGpuAdapters(backendCallsEnabled: true, fallbackTimeoutInMilliseconds: 15_000);
+            IReadOnlyCollection<GpuAdapter> devices = Retriever.GetGpuAdapters(backendCallsEnabled: true, fallbackTimeoutInMilliseconds: 15_000);
             return VerifyPhysicalDeviceSupport(devices);
         }
 
@@ -157,24 +130,7 @@ namespace Google.Draroro.HardwareInfo
             return fullProps[bestId];
         }
 
-        public enum VulkanUnsupportedReason
-        {
-            Supported = 1,
-            NoVulkanDevices,
-            NoDevicesSupportVulkan,
-            DriverBlocklist,
-            VulkanNonOptimal,
-            DriverTooOldForVulkan,
-        }
-
-        public enum SupportLevel : byte
-        {
-            SupportNone = 0,
-            SupportNonoptimal = 1,
-            SupportOptimal = 2,
-        }
-
-        public struct VulkanGpuIdentifier
+        public partial struct VulkanGpuIdentifier
         {
             internal static VulkanGpuIdentifier Create()
                 => new()
@@ -183,12 +139,6 @@ namespace Google.Draroro.HardwareInfo
                     DriverVals = new byte[16],
                 };
 
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
-            public byte[] DeviceVals;
-
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
-            public byte[] DriverVals;
-
             internal static bool IsPropertiesOf(
                 VulkanGpuIdentifier a,
                 VulkanDeviceProperties b) =>
@@ -196,57 +146,12 @@ namespace Google.Draroro.HardwareInfo
                 Enumerable.SequenceEqual(a.DeviceVals, b.UniqueIdentifier.DeviceUuid.Uuid);
         }
 
-        internal static VulkanSupport VerifyPhysicalDeviceSupport(ICollection<GpuAdapter> devices)
-        {
-            _log.Info(FormattableStringFactory.Create("Verifying physical devices for Vulkan"));
-
-            if (devices.Count == 0)
-            {
-                _log.Warn(FormattableStringFactory.Create("No Vulkan physical devices, falling back to D3D11"));
-                return new VulkanSupport(SupportLevel.SupportNone, VulkanUnsupportedReason.NoVulkanDevices);
-            }
-
-            if (devices.Any(d => d.DriverCurrentness == GpuAdapter.DriverCurrentnessStatus.Ancient))
-            {
-                _log.Warn(FormattableStringFactory.Create(
-                    "At least one device driver is outdated, falling back to D3D11"));
-                return new VulkanSupport(SupportLevel.SupportNone, VulkanUnsupportedReason.DriverTooOldForVulkan);
-            }
-
-            if (!devices.Any(d => d.GuestAngleSupported))
-            {
-                _log.Warn(FormattableStringFactory.Create("No Vulkan physical devices can support GANGLE, falling back to D3D11"));
-                return new VulkanSupport(SupportLevel.SupportNone, VulkanUnsupportedReason.NoDevicesSupportVulkan);
-            }
-
-            GpuAdapter[] preferredDevices = devices.Where(d => d.Preferred == TriState.Yes).ToArray();
-            var preferdDevicesMatter = preferredDevices.Any(d => d.GuestAngleSupported);
-            ICollection<GpuAdapter> devicesToEvaluate = preferdDevicesMatter ? preferredDevices : devices;
-
-            if (devicesToEvaluate.Any(d => d.VulkanBlocklisted))
-            {
-                _log.Warn(FormattableStringFactory.Create("At least one device driver is blocklisted, falling back to D3D11"));
-                return new VulkanSupport(SupportLevel.SupportNone, VulkanUnsupportedReason.DriverBlocklist);
-            }
-
-            if (preferredDevices.Length == 0 || preferdDevicesMatter)
-            {
-                _log.Info(FormattableStringFactory.Create("Vulkan support is optimal"));
-                return new VulkanSupport(SupportLevel.SupportOptimal, VulkanUnsupportedReason.Supported);
-            }
-            else
-            {
-                _log.Info(FormattableStringFactory.Create("Vulkan support is nonoptimal"));
-                return new VulkanSupport(SupportLevel.SupportNonoptimal, VulkanUnsupportedReason.VulkanNonOptimal);
-            }
-        }
-
         internal static unsafe bool IsDeviceDriverBlocklisted(
             VkPhysicalDeviceProperties vkPhysicalDeviceProperties, System.Version driverVersion, IEnumerable<BlocklistData> blocklist)
         {
             if (driverVersion == null)
             {
-                _log.Warn(FormattableStringFactory.Create("Can't check blocklist for {0}: ", ToString(&(vkPhysicalDeviceProperties.deviceName.FixedElementField))),
+                _log.Warn(FormattableStringFactory.Create("Can't check blocklist for {0}: ", ToString(vkPhysicalDeviceProperties.deviceName)),
                     FormattableStringFactory.Create($"missing driver version."));
                 return false;
             }
@@ -263,64 +168,12 @@ namespace Google.Draroro.HardwareInfo
                         if (vkPhysicalDeviceProperties.deviceID != entry.DeviceId) continue;
                     }
 
-                    _log.Warn(FormattableStringFactory.Create("Support for {0} matched blocklist.", ToString(&(vkPhysicalDeviceProperties.deviceName.FixedElementField))));
+                    _log.Warn(FormattableStringFactory.Create("Support for {0} matched blocklist.", ToString(vkPhysicalDeviceProperties.deviceName)));
                     return true;
                 }
             }
 
             return false;  // Empty blocklist or not blocklisted
-        }
-
-        private static unsafe bool IsPreferredDevice(VkPhysicalDevice physicalDevice)
-        {
-            VkPhysicalDeviceProperties pdp = default;
-            VulkanNative.vkGetPhysicalDeviceProperties(physicalDevice, &pdp);
-            return (pdp.deviceType == VkPhysicalDeviceType.VK_PHYSICAL_DEVICE_TYPE_DISCRETE_GPU);
-        }
-
-        private static uint VkVersion(uint major, uint minor, uint patch) =>
-            (major << 22) | (minor << 12) | patch;
-
-        private static unsafe string ToString(byte* byteString)
-        {
-            int length = GetStringLength(byteString);
-            return Encoding.UTF8.GetString(byteString, length);
-        }
-
-        private static unsafe int GetStringLength(byte* byteString)
-        {
-            int length = 0;
-            while (byteString[length] != 0)
-            {
-                length++;
-            }
-            return length;
-        }
-
-        private static unsafe bool TryGetApiVersion(uint* apiVersion)
-        {
-            try
-            {
-                VulkanNative.vkEnumerateInstanceVersion(apiVersion);
-                return true;
-            }
-            catch (EntryPointNotFoundException)
-            {
-                // vkEnumerateInstanceVersion didn't exist prior to Vulkan 1.1, fall back
-                // to Vulkan 1.0.
-                *apiVersion = VkVersion(1, 0, 0);
-                return true;
-            }
-            catch (FileNotFoundException)
-            {
-                _log.Warn(FormattableStringFactory.Create($"vulkan-1.dll not found. falling back to D3D11"));
-                return false;
-            }
-            catch (Exception e)
-            {
-                _log.Error(FormattableStringFactory.Create("Something went terribly wrong: {0}, falling back to D3D11", e.Message));
-                return false;
-            }
         }
 
         private static unsafe bool TryCreateInstance(VkInstance* instance, uint apiVersion)
@@ -372,11 +225,6 @@ namespace Google.Draroro.HardwareInfo
             }
         }
 
-        public unsafe void Dispose()
-        {
-            VulkanNative.vkDestroyInstance(_instance, null);
-        }
-
         private unsafe VulkanDeviceProperties BuildDeviceProps(VkPhysicalDevice device, IDictionary<long, string> luidToDriverVersion)
         {
             var uniqueIdentifier = GetVulkanUniqueIdentifier(device);
@@ -389,7 +237,7 @@ namespace Google.Draroro.HardwareInfo
                 || !System.Version.TryParse(driverVersionStr, out driverVersion))
             {
                 _log.Warn(FormattableStringFactory.Create("Unable to match LUID {0} to DXGI entry for ", uniqueIdentifier.Luid),
-                    FormattableStringFactory.Create("{0}", ToString(&(pdp.deviceName.FixedElementField))));
+                    FormattableStringFactory.Create("{0}", ToString(pdp.deviceName)));
             }
 
             bool blocklisted = IsDeviceDriverBlocklisted(pdp, driverVersion, _blocklist);
@@ -400,7 +248,7 @@ namespace Google.Draroro.HardwareInfo
                 preferred: IsPreferredDevice(device),
                 guestAngleSupported: CanSupportGuestAngle(device),
                 blocklisted: blocklisted,
-                deviceName: ToString(&(pdp.deviceName.FixedElementField)));
+                deviceName: ToString(pdp.deviceName));
         }
 
         private unsafe VulkanDeviceProperties.VulkanUniqueIdentifier GetVulkanUniqueIdentifier(VkPhysicalDevice dev)
@@ -428,15 +276,10 @@ namespace Google.Draroro.HardwareInfo
             }
 
             return new VulkanDeviceProperties.VulkanUniqueIdentifier(
-                luid: BitConverter.ToInt64(new ReadOnlySpan<byte>(&deviceProperties.deviceLUID.FixedElementField, 8).ToArray(), startIndex: 0),
-                deviceUuid: new ReadOnlySpan<byte>(&deviceProperties.deviceUUID.FixedElementField, 16),
-                driverUuid: new ReadOnlySpan<byte>(&deviceProperties.driverUUID.FixedElementField, 16));
+                luid: BitConverter.ToInt64(new ReadOnlySpan<byte>(deviceProperties.deviceLUID, 8).ToArray(), startIndex: 0),
+                deviceUuid: new ReadOnlySpan<byte>(deviceProperties.deviceUUID, 16),
+                driverUuid: new ReadOnlySpan<byte>(deviceProperties.driverUUID, 16));
         }
 
-        private unsafe void GetPhysicalDeviceProperties2(VkPhysicalDevice physicalDevice, VkPhysicalDeviceProperties2* pProperties)
-        {
-            var ptr = _vkGetPhysicalDeviceProperties2KhrPtr ?? VulkanNative.vkGetPhysicalDeviceProperties2;
-            ptr(physicalDevice, pProperties);
-        }
     }
 }

@@ -168,7 +168,7 @@ namespace Google.Draroro.HardwareInfo
         /// block; the constructor supplies the 16-byte arrays for the marshaler to fill.
         /// </summary>
         [StructLayout(LayoutKind.Sequential)]
-        public struct VulkanGpuIdentifier
+        public partial struct VulkanGpuIdentifier
         {
             // This maps to a pair of uuids in the Vulkan API.
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
@@ -540,6 +540,88 @@ namespace Google.Draroro.HardwareInfo
             // Pairs with the vkCreateInstance in TryCreateInstance, using the default allocator as
             // that call did.
             VulkanNative.vkDestroyInstance(_instance, null);
+        }
+
+        /// <summary>
+        /// Properties of every physical device of this instance; a device whose properties cannot
+        /// be read is logged and left out.
+        /// </summary>
+        public IEnumerable<VulkanDeviceProperties> GetDevices()
+        {
+            var devices = new List<VulkanDeviceProperties>();
+            foreach (var device in GetPhysicalDevices())
+            {
+                try
+                {
+                    devices.Add(BuildDeviceProps(device));
+                }
+                catch (Exception ex)
+                {
+                    _log.Warn($"Failed to read Vulkan device properties: {ex.Message}");
+                }
+            }
+
+            return devices;
+        }
+
+        /// <summary>
+        /// Properties of every physical device keyed by LUID, each checked against the blocklist with
+        /// the driver version listed for its LUID.
+        /// </summary>
+        private IDictionary<long, VulkanDeviceProperties> GetDevices(IDictionary<long, string> luidToDriverVersion)
+        {
+            var devices = new Dictionary<long, VulkanDeviceProperties>();
+            foreach (var device in GetPhysicalDevices())
+            {
+                var properties = BuildDeviceProps(device, luidToDriverVersion);
+                devices[properties.UniqueIdentifier.Luid] = properties;
+            }
+
+            return devices;
+        }
+
+        private unsafe VkPhysicalDevice[] GetPhysicalDevices()
+        {
+            uint count = 0;
+            VulkanNative.vkEnumeratePhysicalDevices(_instance, &count, null);
+            var devices = new VkPhysicalDevice[count];
+            fixed (VkPhysicalDevice* pDevices = devices)
+            {
+                VulkanNative.vkEnumeratePhysicalDevices(_instance, &count, pDevices);
+            }
+
+            return devices.Take((int)count).ToArray();
+        }
+
+        private static unsafe ICollection<string> GetAvailableExtensions(VkPhysicalDevice device)
+        {
+            uint count = 0;
+            VulkanNative.vkEnumerateDeviceExtensionProperties(device, null, &count, null);
+            var extensions = new HashSet<string>();
+            var properties = new VkExtensionProperties[count];
+            fixed (VkExtensionProperties* pProperties = properties)
+            {
+                VulkanNative.vkEnumerateDeviceExtensionProperties(device, null, &count, pProperties);
+                for (var i = 0; i < count; i++)
+                {
+                    extensions.Add(ToString(pProperties[i].extensionName));
+                }
+            }
+
+            return extensions;
+        }
+
+        /// <summary>
+        /// Guest ANGLE needs every extension in _requiredDeviceExtensions.
+        /// </summary>
+        private static bool CanSupportGuestAngle(VkPhysicalDevice device, ICollection<string> availableDeviceExtensions)
+        {
+            return _requiredDeviceExtensions.All(availableDeviceExtensions.Contains);
+        }
+
+        private static bool CanSupportGuestAngle(VkPhysicalDevice device)
+        {
+            return CanSupportGuestAngle(device, GetAvailableExtensions(device));
         }
 
         private static unsafe VulkanDeviceProperties BuildDeviceProps(VkPhysicalDevice device)

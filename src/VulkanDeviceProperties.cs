@@ -17,7 +17,7 @@ using Google.Draroro.Utils;
 /// <summary>
 /// Represents immutable properties of a vulkan device (physical).
 /// </summary>
-public sealed record VulkanDeviceProperties
+public sealed partial record VulkanDeviceProperties
 {
     /* Info to IGraphicsDriverCurrentnessStrategy */
     public record VulkanUniqueIdentifier

@@ -103,7 +103,7 @@ namespace Google.Draroro.HardwareInfo.HardwareInfoSourceNative {
               Media = ToDiskEntryEnum(diskInfo.MediaType),
               Bus = ToDiskEntryEnum(diskInfo.BusType),
               DiskSizeBytes = diskInfo.SizeBytes,
-              DriveLetters = { (diskInfo.DriveLetters ?? "").ToCharArray().Select(s => s.ToString()) },
+              DriveLetters = (diskInfo.DriveLetters ?? "").ToCharArray().Select(s => s.ToString()).ToList(),
               DeviceId = diskInfo.DeviceId ?? "",
             }
           );

@@ -19,7 +19,7 @@ namespace Google.Draroro.HardwareInfo
   /// <summary>
   /// Contains methods for fetching information about DXGIAdpaters.
   /// </summary>
-  public class DxgiAdapterInfoProvider : IDxgiAdapterInfoProvider
+  public class DxgiAdapterInfoProvider : IDxgiAdapterInfoProvider, IGpuAdapterRetriever
   {
     /// <summary>
     /// Delegate for GetDxgiAdapterInfo methods.
@@ -164,6 +164,14 @@ namespace Google.Draroro.HardwareInfo
         }
       }
       return DXGIAdapterList;
+    }
+
+    /// <summary>
+    /// The adapters of <see cref="Retriever.GetGpuAdapters"/>, for <see cref="Retriever.GetSystemSpecAsync"/>.
+    /// </summary>
+    public Task<IList<GpuAdapter>> GetAsync(CancellationToken cancellationToken = default)
+    {
+      return Task.Run(() => (IList<GpuAdapter>)Retriever.GetGpuAdapters(true, 15000u), cancellationToken);
     }
 
     /// <summary>

@@ -1,0 +1,48 @@
+// Prints what the library reads from this machine. Off Windows the registry and WMI come from
+// the files named by HARDWAREINFO_REG_FILE and HARDWAREINFO_WMI_JSON (samples in stubs/sample).
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Google.Draroro.HardwareInfo;
+using Google.Draroro.Utils.SystemNative;
+using Google.Draroro.Utils.Timing;
+using Newtonsoft.Json;
+using Testably.Abstractions;
+
+var sample = Path.Combine(AppContext.BaseDirectory, "../../../../stubs/sample");
+if (Environment.GetEnvironmentVariable("HARDWAREINFO_REG_FILE") == null)
+    Environment.SetEnvironmentVariable("HARDWAREINFO_REG_FILE", Path.GetFullPath(Path.Combine(sample, "registry.reg")));
+if (Environment.GetEnvironmentVariable("HARDWAREINFO_WMI_JSON") == null)
+    Environment.SetEnvironmentVariable("HARDWAREINFO_WMI_JSON", Path.GetFullPath(Path.Combine(sample, "wmi.json")));
+
+void Print(string name, object? value) =>
+    Console.WriteLine($"{name}: {JsonConvert.SerializeObject(value, Formatting.Indented)}");
+
+var hardwareInfo = await new HardwareInfoProvider(new SystemClock())
+    .GetAggregatedHardwareInfoAsync(IHardwareInfoProvider.CollectionType.All, false, CancellationToken.None);
+Print("Aggregated hardware info", hardwareInfo);
+
+var dxgi = new DxgiAdapterInfoProvider(new HardwareCompatibilityLib(new HardwareCompatibilityInterop()));
+var adapters = await dxgi.GetDxgiAdapterInfoAsync();
+Print("DXGI adapters", adapters);
+Print("Flip model supported", adapters.Select(a => dxgi.GetDxgiFlipModelSupported(a.Luid)));
+
+using (var vulkan = new Vulkan.Factory(new VulkanDriverInfoProvider()).Create())
+    Print("Vulkan devices", vulkan?.GetDevices());
+
+var gpuAdapters = await dxgi.GetAsync();
+Print("Vulkan support", Vulkan.VerifyPhysicalDeviceSupport(gpuAdapters.ToList()));
+var observer = new GpuDriverObserver();
+using (observer.GpuDriversData.Subscribe(data => { Print("GPU drivers changed", data); return Task.CompletedTask; }))
+    observer.UpdateGpuDriversData(gpuAdapters);
+
+var oemDb = new OemDb(new OemDbInterop());
+Print("Automatic virtualization supported (stage 0)", oemDb.IsAutomaticVirtualizationSupported(0));
+Print("Hypervisor present", WhpxApi.IsHypervisorPresent());
+Print("Unique system string", await SystemIdUtil.GetUniqueSystemStringAsync());
+Print("System spec", await Retriever.GetSystemSpecAsync(dxgi, "C", "C"));
+
+var drives = new DriveInfoModule(new DriveInfoProvider(new RealFileSystem(), Kernel32NativeMethods.Instance));
+Print("Fixed volumes", drives.GetFixedVolumeInfo());

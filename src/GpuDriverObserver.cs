@@ -37,7 +37,7 @@ namespace Google.Draroro.HardwareInfo
         x.DriverVersion == y.DriverVersion &&
         x.VendorId == y.VendorId &&
         x.DeviceId == y.DeviceId &&
-        x.NexusCabFile == y.CabFilePath));
+        (x.NexusCabFile ?? "") == y.CabFilePath));
     }
 
     /// <summary>

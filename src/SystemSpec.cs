@@ -1,9 +1,6 @@
 /*
- * Describes a machine's operating system and hardware as an immutable record. Also maps known
- * motherboard and BIOS version pairs to the firmware variable, and the bit offset inside it, that
- * holds the virtualization setting. GetFirmwareVariable looks up the exact motherboard and BIOS
- * version strings and returns null for any pair not in the table. Every motherboard key has the
- * form "manufacturer:model", so callers must build their key the same way.
+ * Describes a machine's operating system and hardware as an immutable record. The firmware variable
+ * that holds a board's virtualization setting is looked up in VirtualizationDatabase.
  */
 using Google.Play.Games.Logging;
 using System;

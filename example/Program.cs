@@ -23,6 +23,7 @@ void Print(string name, object? value) =>
 var hardwareInfo = await new HardwareInfoProvider(new SystemClock())
     .GetAggregatedHardwareInfoAsync(IHardwareInfoProvider.CollectionType.All, false, CancellationToken.None);
 Print("Aggregated hardware info", hardwareInfo);
+Print("Audio devices", hardwareInfo.AudioDeviceEntries);
 
 var dxgi = new DxgiAdapterInfoProvider(new HardwareCompatibilityLib(new HardwareCompatibilityInterop()));
 var adapters = await dxgi.GetDxgiAdapterInfoAsync();

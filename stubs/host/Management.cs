@@ -122,7 +122,7 @@ namespace System.Management
                 .Where(condition)
                 .Select(o => new ManagementObject(o.ClassName, props.Contains("*")
                     ? o.PropertyValues
-                    : props.Where(o.PropertyValues.ContainsKey).ToDictionary(p => p, p => o.PropertyValues[p])))
+                    : props.Where(o.PropertyValues.ContainsKey).ToDictionary(p => p, p => o.PropertyValues[p], StringComparer.OrdinalIgnoreCase)))
                 .ToList());
         }
     }

@@ -41,6 +41,24 @@ namespace Google.Draroro.HardwareInfo.Tests
         }
 
         [Fact]
+        public async Task AudioDevicesCarryTheirSignedDrivers()
+        {
+            var entries = await new HardwareInfoProvider(new SystemClock())
+                .GetAudioDeviceEntriesAsync(false, CancellationToken.None);
+
+            Assert.Equal(new[] { ("Realtek Audio", "RTKVHD64.sys", "6.0.8940.1", "Realtek Semiconductor Corp."),
+                    ("NVIDIA High Definition Audio", "nvhda64v.sys", "1.3.40.14", "NVIDIA Corporation") },
+                entries.Select(e => (e.DeviceName, e.DriverName, e.DriverVersion, e.DriverProviderName)));
+        }
+
+        [Fact]
+        public async Task FreeVirtualMemoryIsConvertedFromKilobytes()
+        {
+            Assert.Equal(9437184ul / 1024, await new HardwareInfoProvider(new SystemClock())
+                .GetFreeVirtualMemoryMbAsync(false, CancellationToken.None));
+        }
+
+        [Fact]
         public async Task SystemSpecJoinsTheDrivesOsAndAdapters()
         {
             var spec = await Retriever.GetSystemSpecAsync(new Adapters(), "C", "C");

@@ -1,8 +1,10 @@
-// Prints what the library reads from this machine. Off Windows the registry and WMI come from
-// the files named by HARDWAREINFO_REG_FILE and HARDWAREINFO_WMI_JSON (samples in stubs/sample).
+// Prints what the library reads from this machine. Off Windows the registry, WMI and DXGI adapters
+// come from the files named by HARDWAREINFO_REG_FILE, HARDWAREINFO_WMI_JSON and
+// HARDWAREINFO_DXGI_ADAPTERS (samples in stubs/sample).
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Google.Draroro.HardwareInfo;
@@ -12,10 +14,23 @@ using Newtonsoft.Json;
 using Testably.Abstractions;
 
 var sample = Path.Combine(AppContext.BaseDirectory, "../../../../stubs/sample");
-if (Environment.GetEnvironmentVariable("HARDWAREINFO_REG_FILE") == null)
-    Environment.SetEnvironmentVariable("HARDWAREINFO_REG_FILE", Path.GetFullPath(Path.Combine(sample, "registry.reg")));
-if (Environment.GetEnvironmentVariable("HARDWAREINFO_WMI_JSON") == null)
-    Environment.SetEnvironmentVariable("HARDWAREINFO_WMI_JSON", Path.GetFullPath(Path.Combine(sample, "wmi.json")));
+UseSampleUnlessSet("HARDWAREINFO_REG_FILE", "registry.reg");
+UseSampleUnlessSet("HARDWAREINFO_WMI_JSON", "wmi.json");
+UseSampleUnlessSet("HARDWAREINFO_DXGI_ADAPTERS", "adapters.csv");
+
+// The native stand-ins read the process environment, which Environment.SetEnvironmentVariable
+// leaves as it is off Windows, so the variable is set there too.
+void UseSampleUnlessSet(string variable, string file)
+{
+    if (Environment.GetEnvironmentVariable(variable) != null)
+        return;
+    var path = Path.GetFullPath(Path.Combine(sample, file));
+    Environment.SetEnvironmentVariable(variable, path);
+    setenv(variable, path, 1);
+}
+
+[DllImport("libc")]
+static extern int setenv(string name, string value, int overwrite);
 
 void Print(string name, object? value) =>
     Console.WriteLine($"{name}: {JsonConvert.SerializeObject(value, Formatting.Indented)}");

@@ -1,6 +1,8 @@
 /*
  * Stand-in for HardwareInfoSourceNative.dll: the disks are this machine's block devices in /sys/block
- * (loop, ram and zram devices left out). Media comes from queue/rotational, the bus from the device
+ * (loop, ram and zram devices left out), or in the directory of that layout named by
+ * HARDWAREINFO_SYS_BLOCK, with the mount table in /proc/self/mounts or the file named by
+ * HARDWAREINFO_MOUNTS. Media comes from queue/rotational, the bus from the device
  * name and its sysfs path, and the "drive letters" are the first characters of the disk's mount points,
  * so the root file system's disk has "/", the name Linux gives that drive. Log lines go to the callback.
  */
@@ -57,9 +59,14 @@ static int read_line(const char* path, char* out, size_t size) {
   return 1;
 }
 
+static const char* path_or(const char* variable, const char* path) {
+  const char* value = getenv(variable);
+  return value != NULL && value[0] != 0 ? value : path;
+}
+
 static int32_t bus_of(const char* name) {
   char link[512], target[512] = "";
-  snprintf(link, sizeof(link), "/sys/block/%s", name);
+  snprintf(link, sizeof(link), "%s/%s", path_or("HARDWAREINFO_SYS_BLOCK", "/sys/block"), name);
   if (realpath(link, target) == NULL) target[0] = 0;
   if (strncmp(name, "nvme", 4) == 0) return BUS_NVME;
   if (strncmp(name, "mmcblk", 6) == 0) return BUS_MMC;
@@ -75,7 +82,7 @@ static int32_t bus_of(const char* name) {
 static char* letters_of(const char* name) {
   char letters[64] = "", device[300], source[512], mount[512];
   snprintf(device, sizeof(device), "/dev/%s", name);
-  FILE* mounts = fopen("/proc/self/mounts", "r");
+  FILE* mounts = fopen(path_or("HARDWAREINFO_MOUNTS", "/proc/self/mounts"), "r");
   while (mounts != NULL && fscanf(mounts, "%511s %511s %*[^\n]", source, mount) == 2) {
     if (strncmp(source, device, strlen(device)) == 0 && strchr(letters, mount[0]) == NULL &&
         strlen(letters) < sizeof(letters) - 1) {
@@ -90,7 +97,8 @@ static char* letters_of(const char* name) {
 
 void* CreateDiskInfoCollection(void) {
   disk_collection* collection = calloc(1, sizeof(disk_collection));
-  DIR* dir = opendir("/sys/block");
+  const char* sys_block = path_or("HARDWAREINFO_SYS_BLOCK", "/sys/block");
+  DIR* dir = opendir(sys_block);
   struct dirent* entry;
   while (dir != NULL && (entry = readdir(dir)) != NULL && collection->count < 64) {
     const char* name = entry->d_name;
@@ -100,12 +108,12 @@ void* CreateDiskInfoCollection(void) {
     }
     char path[512], value[256], id[16];
     disk_info* disk = &collection->disks[collection->count];
-    snprintf(path, sizeof(path), "/sys/block/%s/device/model", name);
+    snprintf(path, sizeof(path), "%s/%s/device/model", sys_block, name);
     disk->name = strdup(read_line(path, value, sizeof(value)) ? value : name);
-    snprintf(path, sizeof(path), "/sys/block/%s/queue/rotational", name);
+    snprintf(path, sizeof(path), "%s/%s/queue/rotational", sys_block, name);
     disk->media_type = read_line(path, value, sizeof(value)) ? (value[0] == '1' ? MEDIA_HDD : MEDIA_SSD) : MEDIA_UNKNOWN;
     disk->bus_type = bus_of(name);
-    snprintf(path, sizeof(path), "/sys/block/%s/size", name);
+    snprintf(path, sizeof(path), "%s/%s/size", sys_block, name);
     disk->size_bytes = read_line(path, value, sizeof(value)) ? strtoull(value, NULL, 10) * 512 : 0;
     disk->drive_letters = letters_of(name);
     snprintf(id, sizeof(id), "%u", collection->count);

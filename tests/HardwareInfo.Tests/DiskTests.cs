@@ -35,6 +35,20 @@ namespace Google.Draroro.HardwareInfo.Tests
         }
 
         [Fact]
+        public void FixedVolumesIncludeAMadeUpNvmeDiskMountedAtRoot()
+        {
+            Write("block/nvme0n1/size", "1953525168\n");
+            Write("block/nvme0n1/queue/rotational", "0\n");
+            UseNative("HARDWAREINFO_SYS_BLOCK", Path.Combine(Dir, "block"));
+            UseNative("HARDWAREINFO_MOUNTS", Write("mounts", "/dev/nvme0n1p2 / ext4 rw 0 0\n"));
+
+            var volumes = new DriveInfoModule(new DriveInfoProvider(new RealFileSystem(), Kernel32NativeMethods.Instance))
+                .GetFixedVolumeInfo();
+
+            Assert.Equal(new DriveInfo("/").TotalSize, Assert.Single(volumes, v => v.Name == "/").TotalSizeBytes);
+        }
+
+        [Fact]
         public void DriveInfoProviderReadsSerialAndBusOfThisMachine()
         {
             IDriveInfoProvider provider = new DriveInfoProvider(new RealFileSystem(), Kernel32NativeMethods.Instance);

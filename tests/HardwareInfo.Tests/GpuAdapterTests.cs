@@ -51,6 +51,7 @@ namespace Google.Draroro.HardwareInfo.Tests
         [Fact]
         public void HardwareCompatibilityLibListsThisMachinesAdapters()
         {
+            Lib.ClearCache();
             Assert.Equal(0, Lib.GetDxgiAdapterInfoCountV6(out var count));
             Assert.True(count >= 1);
             var adapter = Lib.GetDxgiAdapterInfoV6(0);

@@ -1,7 +1,9 @@
-// Points the registry and WMI stand-ins at the sample data, or at files a test writes.
+// Points the registry, WMI and adapter stand-ins at the sample data, or at files a test writes.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using Xunit;
 
@@ -16,9 +18,12 @@ namespace Google.Draroro.HardwareInfo.Tests
 
         protected readonly string Dir = Directory.CreateTempSubdirectory("hwinfo").FullName;
 
+        private readonly List<string> _nativeVariables = new();
+
         protected HostTest()
         {
             UseHost(Path.Combine(Sample, "registry.reg"), Path.Combine(Sample, "wmi.json"));
+            UseNative("HARDWAREINFO_DXGI_ADAPTERS", Path.Combine(Sample, "adapters.csv"));
         }
 
         protected static void UseHost(string? registryFile, string? wmiFile)
@@ -47,6 +52,26 @@ namespace Google.Draroro.HardwareInfo.Tests
         protected static string MultiString(string value) => "hex(7):" + string.Join(",",
             Encoding.Unicode.GetBytes(value + "\0\0").Select(b => b.ToString("x2")));
 
-        public void Dispose() => Directory.Delete(Dir, true);
+        /// <summary>
+        /// Sets a variable for the native stand-ins until the test ends: they read the process
+        /// environment, which Environment.SetEnvironmentVariable leaves as it is off Windows.
+        /// </summary>
+        protected void UseNative(string name, string value)
+        {
+            setenv(name, value, 1);
+            _nativeVariables.Add(name);
+        }
+
+        [DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
+
+        [DllImport("libc")]
+        private static extern int unsetenv(string name);
+
+        public void Dispose()
+        {
+            _nativeVariables.ForEach(name => unsetenv(name));
+            Directory.Delete(Dir, true);
+        }
     }
 }

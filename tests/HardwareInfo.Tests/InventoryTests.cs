@@ -59,6 +59,21 @@ namespace Google.Draroro.HardwareInfo.Tests
         }
 
         [Fact]
+        public async Task AdaptersFileFeedsDxgiFlipModelAndGpuAdapters()
+        {
+            var dxgi = new DxgiAdapterInfoProvider(new HardwareCompatibilityLib(new HardwareCompatibilityInterop()));
+
+            var adapters = await dxgi.GetDxgiAdapterInfoAsync(true);
+
+            // The file's header line is not an adapter and is skipped.
+            Assert.Equal(new[] { ("NVIDIA GeForce RTX 3060", 12884901888ul, true), ("Intel(R) UHD Graphics 620", 0ul, false) },
+                adapters.Select(a => (a.Name, a.DedicatedVideoMemory, dxgi.GetDxgiFlipModelSupported(a.Luid))));
+            Assert.Equal(new[] { ("NVIDIA GeForce RTX 3060", GpuAdapter.DriverCurrentnessStatus.Current),
+                    ("Intel(R) UHD Graphics 620", GpuAdapter.DriverCurrentnessStatus.OlderThanOs) },
+                (await dxgi.GetAsync()).Select(g => (g.Name, g.DriverCurrentness)));
+        }
+
+        [Fact]
         public async Task SystemSpecJoinsTheDrivesOsAndAdapters()
         {
             var spec = await Retriever.GetSystemSpecAsync(new Adapters(), "C", "C");

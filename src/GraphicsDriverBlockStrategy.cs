@@ -47,22 +47,28 @@ namespace Google.Draroro.HardwareInfo
             },
         };
 
+        // Represents a blocklist data entry.
+        // If DeviceId is null, blocklist represents all devices from the given vendor.
+        // Blocklist uses driver semantic versions and not the driver build numbers.
         internal struct BlocklistData
         {
-            internal DriverCompareOp CompareOp;
-            internal string DriverVersion;
-            internal uint? DeviceId;
+            // GPU vendor id
             internal uint VendorId;
+            // The semantic driver version to check as a string
+            internal string DriverVersion;
+            // The comparison function to use with the specified driver version
+            internal DriverCompareOp CompareOp;
+            // Target DeviceId. If value is not specified, matches all TargetDeviceIds matching the
+            // VendorId and DriverVersion.
+            internal uint? DeviceId;
 
-            /// <summary>
-            /// Only LessThanOrEqualTo gets an ordered test; EqualTo and any other value fall to
-            /// exact equality, e.g. 23.20.16.5017 &lt;= 23.20.16.5018 is true, but under EqualTo
-            /// only 27.20.100.8476 itself matches.
-            /// </summary>
+            // Evaluates if the given version is contained within this blocklist entry
             internal bool Compare(Version version, Version blocklistVersion)
             {
                 switch (CompareOp)
                 {
+                    case DriverCompareOp.EqualTo:
+                        return version == blocklistVersion;
                     case DriverCompareOp.LessThanOrEqualTo:
                         return version <= blocklistVersion;
                     default:
@@ -71,10 +77,11 @@ namespace Google.Draroro.HardwareInfo
             }
         }
 
-        internal enum DriverCompareOp : byte
+        // Comparison function to check if a given driver version is contained within blocklist data entry.
+        internal enum DriverCompareOp
         {
-            EqualTo = 0,
-            LessThanOrEqualTo = 1,
+            EqualTo,
+            LessThanOrEqualTo,
         }
 
         private readonly IEnumerable<BlocklistData> _blockList;
@@ -88,6 +95,7 @@ namespace Google.Draroro.HardwareInfo
             _blockList = Require.NotNull(blockList);
         }
 
+        // Constructs new instance evaluating against the a default hardcoded blocklist.
         public GraphicsDriverBlockStrategy() : this(_defaultBlocklist)
         {
         }

@@ -9,98 +9,98 @@ using System.Runtime.InteropServices;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public class HardwareCompatibilityInterop : IHardwareCompatibilityInterop
-    {
-        /// <summary>
-        /// DllImport declarations must be static extern, so they are kept in this nested class; the
-        /// DLL is loaded when one of them is first called, and a missing DLL or export surfaces as
-        /// an exception from that call.
-        /// </summary>
-        private static class NativeMethods
-        {
-            [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
-            public static extern int adapter_count(ref uint count);
+public class HardwareCompatibilityInterop : IHardwareCompatibilityInterop
+{
+  private const string DllName = "hardware_compatibility.dll";
 
-            [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
-            public static extern int adapter_count_v6(ref uint count);
+  private static class NativeMethods
+  {
+    [DllImport(
+      DllName,
+      EntryPoint = "adapter_count",
+      CallingConvention = CallingConvention.Cdecl)]
+    public static extern int AdapterCount(ref uint count);
 
-            [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
-            public static extern int get_adapter(uint index, ref IHardwareCompatibilityInterop.RawAdapter rawAdapter);
+    [DllImport(
+      DllName,
+      EntryPoint = "adapter_count_v6",
+      CallingConvention = CallingConvention.Cdecl)]
+    public static extern int AdapterCountV6(ref uint count);
 
-            [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
-            public static extern int get_adapter_v6(uint index,
-                                                    ref IHardwareCompatibilityInterop.RawAdapter rawAdapter);
+    [DllImport(
+      DllName,
+      EntryPoint = "get_adapter",
+      CallingConvention = CallingConvention.Cdecl)]
+    public static extern int GetAdapter(uint index, ref IHardwareCompatibilityInterop.RawAdapter rawAdapter);
 
-            [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
-            public static extern int get_cpuid(uint function, uint subfunction, ref IHardwareCompatibilityLib.Cpuid cpuid);
+    [DllImport(
+      DllName,
+      EntryPoint = "get_adapter_v6",
+      CallingConvention = CallingConvention.Cdecl )]
+    public static extern int GetAdapterV6( uint index, ref IHardwareCompatibilityInterop.RawAdapter rawAdapter );
 
-            [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
-            public static extern int get_highest_active_refresh_rate(ref uint refreshRate);
+    [DllImport(
+      DllName,
+      EntryPoint = "get_cpuid",
+      CallingConvention = CallingConvention.Cdecl)]
+    public static extern int GetCpuid(uint function, uint subfunction, ref IHardwareCompatibilityLib.Cpuid cpuid);
+    
+    [DllImport(
+      DllName,
+      EntryPoint = "get_highest_active_refresh_rate",
+      CallingConvention = CallingConvention.Cdecl)]
+    public static extern int GetHighestActiveRefreshRate(ref uint refreshRate);
+    
+    [DllImport(
+      DllName,
+      EntryPoint = "get_dxgi_flip_model_supported",
+      CallingConvention = CallingConvention.Cdecl)]
+    public static extern int GetDxgiFlipModelSupported( long luid );
 
-            /// <summary>
-            /// The flip-model checks take the adapter LUID as a 64-bit value and return only a
-            /// status, which HardwareCompatibilityLib reads as supported when it is 0.
-            /// </summary>
-            [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
-            public static extern int get_dxgi_flip_model_supported(long luid);
+    [DllImport(
+      DllName,
+      EntryPoint = "get_dxgi_flip_model_supported_v6",
+      CallingConvention = CallingConvention.Cdecl)]
+    public static extern int GetDxgiFlipModelSupportedV6( long luid );
+  }
 
-            [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)]
-            public static extern int get_dxgi_flip_model_supported_v6(long luid);
-        }
+  public int AdapterCount(ref uint count)
+  {
+    return NativeMethods.AdapterCount(ref count);
+  }
 
-        private const string DllName = "hardware_compatibility.dll";
+  public int AdapterCountV6(ref uint count)
+  {
+    return NativeMethods.AdapterCountV6( ref count );
+  }
+  
+  public int GetAdapter(uint index, ref IHardwareCompatibilityInterop.RawAdapter rawAdapter)
+  {
+    return NativeMethods.GetAdapter(index, ref rawAdapter);
+  }
 
-        /// <summary>
-        /// The count passed in is whatever the caller set; HardwareCompatibilityLib zeroes it
-        /// first, so a failing call that writes nothing leaves 0.
-        /// </summary>
-        public int AdapterCount(ref uint count)
-        {
-            return NativeMethods.adapter_count(ref count);
-        }
+  public int GetAdapterV6( uint index, ref IHardwareCompatibilityInterop.RawAdapter rawAdapter )
+  {
+    return NativeMethods.GetAdapterV6( index, ref rawAdapter );
+  }
 
-        public int AdapterCountV6(ref uint count)
-        {
-            return NativeMethods.adapter_count_v6(ref count);
-        }
+  public int GetCpuid(uint function, uint subfunction, ref IHardwareCompatibilityLib.Cpuid cpuid)
+  {
+    return NativeMethods.GetCpuid(function, subfunction, ref cpuid);
+  }
 
-        /// <summary>
-        /// The RawAdapter's Name and DriverVersion are native pointers that
-        /// HardwareCompatibilityLib later frees with Marshal.FreeCoTaskMem, so each filled struct
-        /// must be mapped once and only once.
-        /// </summary>
-        public int GetAdapter(uint index, ref IHardwareCompatibilityInterop.RawAdapter rawAdapter)
-        {
-            return NativeMethods.get_adapter(index, ref rawAdapter);
-        }
-
-        public int GetAdapterV6(uint index, ref IHardwareCompatibilityInterop.RawAdapter rawAdapter)
-        {
-            return NativeMethods.get_adapter_v6(index, ref rawAdapter);
-        }
-
-        /// <summary>
-        /// The Cpuid struct is filled by reference; the int status is returned but not inspected by
-        /// HardwareCompatibilityLib.GetCpuid.
-        /// </summary>
-        public int GetCpuid(uint function, uint subfunction, ref IHardwareCompatibilityLib.Cpuid cpuid)
-        {
-            return NativeMethods.get_cpuid(function, subfunction, ref cpuid);
-        }
-
-        public int GetHighestActiveRefreshRate(ref uint refreshRate)
-        {
-            return NativeMethods.get_highest_active_refresh_rate(ref refreshRate);
-        }
-
-        public int GetDxgiFlipModelSupported(long luid)
-        {
-            return NativeMethods.get_dxgi_flip_model_supported(luid);
-        }
-
-        public int GetDxgiFlipModelSupportedV6(long luid)
-        {
-            return NativeMethods.get_dxgi_flip_model_supported_v6(luid);
-        }
-    }
+  public int GetHighestActiveRefreshRate(ref uint refreshRate)
+  {
+    return NativeMethods.GetHighestActiveRefreshRate(ref refreshRate);
+  }
+  
+  public int GetDxgiFlipModelSupported( long luid )
+  {
+    return NativeMethods.GetDxgiFlipModelSupported( luid );
+  }
+  public int GetDxgiFlipModelSupportedV6( long luid )
+  {
+    return NativeMethods.GetDxgiFlipModelSupportedV6( luid );
+  }
+}
 }

@@ -211,7 +211,12 @@ namespace Google.Draroro.HardwareInfo
 
         private static string GetVendorName(uint vendorId)
         {
-            return _vendorIdToName.TryGetValue(vendorId, out var vendorName) ? vendorName : "Unknown";
+            if (!_vendorIdToName.TryGetValue(vendorId, out string name))
+            {
+                return "Unknown";
+            }
+
+            return name;
         }
 
         /// <summary>

@@ -2,48 +2,61 @@
  * Builds an OperatingSystem record from the Windows NT CurrentVersion registry key plus
  * Environment.Is64BitOperatingSystem, reading the values through RegistryUtil.
  */
-using Google.Play.Games.Logging;
 using System;
+using Google.Play.Games.Logging;
+using Microsoft.Win32;
 
 namespace Google.Draroro.HardwareInfo
 {
-    internal class OperatingSystemUtil
+internal class OperatingSystemUtil
+{
+  // If the information cannot be retrieved from the Registry, an empty object is returned.
+  internal static OperatingSystem GetOperatingSystem()
+  {
+    try
     {
-        private const string RegKeyCurrentVersion = "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion";
-
-        private static readonly Logger _log = Logger.ForEnclosingType();
-
-        internal static OperatingSystem GetOperatingSystem()
-        {
-            try {
-                // Every read uses the 64-bit registry view, so a 32-bit process sees the native
-                // key rather than the WOW64-redirected copy. RegistryUtil already turns read
-                // failures into defaults, so a missing value becomes 0 for numbers and an empty
-                // string for text. Numbers are parsed from their text form, so a value of "12345"
-                // gives 12345.
-                return new OperatingSystem
-                {
-                    // https://learn.microsoft.com/en-us/windows/win32/sysinfo/operating-system-version
-                    MajorVersion = RegistryUtil.GetRegistryInt(RegKeyCurrentVersion, "CurrentMajorVersionNumber",
-                        registryView: Microsoft.Win32.RegistryView.Registry64),
-                    MinorVersion = RegistryUtil.GetRegistryInt(RegKeyCurrentVersion, "CurrentMinorVersionNumber",
-                        registryView: Microsoft.Win32.RegistryView.Registry64),
-                    Build = RegistryUtil.GetRegistryInt(RegKeyCurrentVersion, "CurrentBuildNumber",
-                        registryView: Microsoft.Win32.RegistryView.Registry64),
-                    Is64Bit = Environment.Is64BitOperatingSystem,
-                    ProductName = RegistryUtil.GetRegistryString(RegKeyCurrentVersion, "ProductName", "",
-                        registryView: Microsoft.Win32.RegistryView.Registry64),
-                    BuildLab = RegistryUtil.GetRegistryString(RegKeyCurrentVersion, "BuildLab", "",
-                        registryView: Microsoft.Win32.RegistryView.Registry64)
-                };
-            }
-            catch (Exception ex)
-            {
-                // Any exception that still escapes gives a default OperatingSystem instead of
-                // failing the caller.
-                _log.Warn($"Failed to retrieve operating system information. {ex:full}");
-                return new OperatingSystem();
-            }
-        }
+      return new OperatingSystem
+      {
+        MajorVersion = RegistryUtil.GetRegistryInt(
+          "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion",
+          "CurrentMajorVersionNumber",
+          0,
+          RegistryHive.LocalMachine,
+          RegistryView.Registry64),
+        MinorVersion = RegistryUtil.GetRegistryInt(
+          "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion",
+          "CurrentMinorVersionNumber",
+          0,
+          RegistryHive.LocalMachine,
+          RegistryView.Registry64),
+        Build = RegistryUtil.GetRegistryInt(
+          "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion",
+          "CurrentBuildNumber",
+          0,
+          RegistryHive.LocalMachine,
+          RegistryView.Registry64),
+        Is64Bit = Environment.Is64BitOperatingSystem,
+        ProductName = RegistryUtil.GetRegistryString(
+          "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion",
+          "ProductName",
+          "",
+          RegistryHive.LocalMachine,
+          RegistryView.Registry64),
+        BuildLab = RegistryUtil.GetRegistryString(
+          "SOFTWARE\\Microsoft\\Windows NT\\CurrentVersion",
+          "BuildLab",
+          "",
+          RegistryHive.LocalMachine,
+          RegistryView.Registry64)
+      };
     }
+    catch (Exception e)
+    {
+      _log.Warn($"Failed to retrieve operating system information. {e:full}");
+      return new OperatingSystem();
+    }
+  }
+
+  private static readonly Logger _log = Logger.ForEnclosingType();
+}
 }

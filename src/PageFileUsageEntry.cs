@@ -6,12 +6,13 @@ using System.Collections.Generic;
 
 namespace Google.Draroro.HardwareInfo
 {
-    public class PageFileUsageEntry
+    /// <summary>
+    /// https://docs.microsoft.com/en-us/windows/desktop/CIMWin32Prov/pagefileusage
+    /// These are current state of page file usage in our system.
+    /// </summary>
+    /// <see cref="PageFileSettingEntry"/>
+    public readonly struct PageFileUsageEntry
     {
-        public PageFileUsageEntry()
-        {
-        }
-
         /// <summary>
         /// A null dictionary leaves all three properties null. Values are unboxed by cast, so a
         /// value of any other type makes the cast throw.
@@ -23,8 +24,8 @@ namespace Google.Draroro.HardwareInfo
             CurrentUsageMb = (uint?)pageFileUsage?.GetOrNull("CurrentUsage");
         }
 
-        public string? Name { get; set; }
-        public uint? AllocatedBaseSizeMb { get; set; }
-        public uint? CurrentUsageMb { get; set; }
+        public string? Name { get; }
+        public uint? AllocatedBaseSizeMb { get; }
+        public uint? CurrentUsageMb { get; }
     }
 }

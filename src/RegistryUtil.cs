@@ -4,69 +4,82 @@
  * missing value and use their own default.
  */
 using System;
-using Google.Play.Games.Logging;
+using System.Runtime.CompilerServices;
 using Microsoft.Win32;
+using Google.Draroro.Utils;
+using Google.Play.Games.Logging;
 
 namespace Google.Draroro.HardwareInfo
 {
+    /// <summary>
+    /// https://docs.microsoft.com/en-us/dotnet/api/microsoft.win32.registryhive?view=netframework-4.7.2
+    /// </summary>
     public static class RegistryUtil
     {
-        private static readonly Logger _log = Logger.ForEnclosingType();
-
-        public static object? GetRegistryValue(string keyPath, string name, object? defaultValue,
+        /// <param name="registryView">Registry64 returns 64-bit registry value. Registry32 is for 32-bit PCs. </param>
+        /// <param name="registryHive">
+        /// <example> HKEY_LOCAL_MACHINE root: HKEY_LOCAL_MACHINE, SOFTWARE\Microsoft\Direct3D, ReleaseVersion </example>
+        /// <example> CURRENT_USER root: HKEY_CURRENT_USER, 2D Array States\State1, 0 </example>
+        /// <example> CLASSES_ROOT root: HKEY_CLASSES_ROOT, .3mf, Generator </example>
+        /// </param>
+        public static object GetRegistryValue(
+            string keyPath,
+            string name,
+            object defaultValue,
             RegistryHive registryHive = RegistryHive.LocalMachine,
             RegistryView registryView = RegistryView.Registry64)
         {
             try
             {
-                // Both keys are disposed on exit. A missing sub key makes OpenSubKey return null,
-                // which gives defaultValue, and any exception, such as denied access, is logged
-                // and also gives defaultValue.
-                using (var key = RegistryKey.OpenBaseKey(registryHive, registryView))
+                using (var baseKey = RegistryKey.OpenBaseKey(registryHive, registryView))
                 {
-                    using (var subKey = key.OpenSubKey(keyPath))
+                    using (var key = baseKey.OpenSubKey(keyPath))
                     {
-                        return subKey?.GetValue(name, defaultValue) ?? defaultValue;
+                        return key?.GetValue(name, defaultValue) ?? defaultValue;
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
-                _log.Error($"Error reading registry {registryHive}\\{keyPath}\\{name}: {ex}");
-                return defaultValue;
+                _log.Error($"Error reading registry {registryHive}\\{keyPath}\\{name}: {e}");
             }
+
+            return defaultValue;
         }
 
-        public static int GetRegistryInt(string keyPath, string name, int defaultValue = 0,
+        public static int GetRegistryInt(
+            string keyPath,
+            string name,
+            int defaultValue = 0,
+            RegistryHive registryHive = RegistryHive.LocalMachine,
+            RegistryView registryView = RegistryView.Registry64
+        )
+        {
+            var regValue = GetRegistryValue(keyPath, name, null, registryHive, registryView);
+            if (regValue == null)
+            {
+                return defaultValue;
+            }
+
+            if (int.TryParse(regValue.ToString(), out var v))
+            {
+                return v;
+            }
+
+            _log.Warn($"Can't parse int from registry value {regValue} at {registryHive}\\{keyPath}\\{name}");
+            return defaultValue;
+        }
+
+        public static string GetRegistryString(
+            string keyPath,
+            string name,
+            string defaultValue = "",
             RegistryHive registryHive = RegistryHive.LocalMachine,
             RegistryView registryView = RegistryView.Registry64)
         {
-            var value = GetRegistryValue(keyPath, name, null, registryHive, registryView);
-            if (value == null)
-            {
-                return defaultValue;
-            }
-
-            // Parses the text form, so a DWORD 10 and a string "10" both give 10, while "abc" or a
-            // number outside the int range logs a warning and returns defaultValue.
-            if (int.TryParse(value.ToString(), out int intResult))
-            {
-                return intResult;
-            }
-            else
-            {
-                _log.Warn($"Can't parse int from registry value {value} at {registryHive}\\{keyPath}\\{name}");
-                return defaultValue;
-            }
-        }
-
-        public static string GetRegistryString(string keyPath, string name, string defaultValue = "",
-            RegistryHive registryHive = RegistryHive.LocalMachine,
-            RegistryView registryView = RegistryView.Registry64)
-        {
-            // A value that is not a string comes back as its ToString text, for example a DWORD 10
-            // as "10".
             return (GetRegistryValue(keyPath, name, null, registryHive, registryView) ?? defaultValue).ToString();
         }
+
+        private static readonly Logger _log = Logger.ForEnclosingType();
     }
 }

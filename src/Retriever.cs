@@ -407,7 +407,8 @@ namespace Google.Draroro.HardwareInfo
                 return GetManagementObjects(
                         @"Select FreeVirtualMemory from Win32_OperatingSystem")
                     .Select(os =>
-                        (ulong?)GetKeyValuePairs(os)?.GetOrNull("FreeVirtualMemory") / 1024)
+                        (ulong?)GetKeyValuePairs(os)?.GetOrNull("FreeVirtualMemory"))
+                    .Select(kilobytes => kilobytes / 1024)
                     .FirstOrDefault();
             }
             catch (Exception x)

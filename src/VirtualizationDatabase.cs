@@ -1,3 +1,10 @@
+/*
+ * Maps known
+ * motherboard and BIOS version pairs to the firmware variable, and the bit offset inside it, that
+ * holds the virtualization setting. GetFirmwareVariable looks up the exact motherboard and BIOS
+ * version strings and returns null for any pair not in the table. Every motherboard key has the
+ * form "manufacturer:model", so callers must build their key the same way.
+ */
 using System;
 using System.Collections.Generic;
 using Google.Play.Games.Logging;
@@ -42,6 +49,10 @@ namespace Google.Draroro.HardwareInfo
         }
 
         // Recent MSI B550M
+        /// <summary>
+        /// Keys are matched with the default ordinal, case-sensitive string comparison, so "1.80"
+        /// and "1.8" are different versions.
+        /// </summary>
         private const string MotherboardNameMsiMagB550MMortarWifi = "Micro-Star International Co., Ltd.:MAG B550M MORTAR WIFI (MS-7C94)";
         private const string BiosVersionMsiMagB550MMortarWifi = "1.80";
         internal const string FlagNameMsiMsiMagB550MMortarWifi = "enable_v12n_msi_b550m";
@@ -53,6 +64,10 @@ namespace Google.Draroro.HardwareInfo
 
         // MSI B450M
         private const string MotherboardNameMsiB450MMortarMax = "Micro-Star International Co., Ltd.:B450M MORTAR MAX (MS-7B89)";
+        /// <summary>
+        /// Each BIOS version of a motherboard needs its own entry, because offsets can differ
+        /// between versions.
+        /// </summary>
         private const string BiosVersionB450MMortarMax2H0 = "2.H0";
         private const string BiosVersionB450MMortarMax2I1 = "2.I1";
         private const string BiosVersionB450MMortarMax2D2 = "2.D2";
@@ -65,6 +80,10 @@ namespace Google.Draroro.HardwareInfo
 
         // ASUSTeK H510MK
         private const string MotherboardNameAsusTekPrimeH510MK = "ASUSTeK COMPUTER INC.:PRIME H510M-K";
+        /// <summary>
+        /// Shares its version text with another board's constant. The key is the full pair, so the
+        /// two entries don't clash.
+        /// </summary>
         private const string BiosVersionAsusTekPrimeH510MK1601 = "1601";
         private const string BiosVersionAsusTekPrimeH510MK1203 = "1203";
         internal const string FlagNameAsusTekPrimeH510MK = "enable_v12n_asus_prime_510mk";
@@ -166,13 +185,16 @@ namespace Google.Draroro.HardwareInfo
         };
 
         /// <summary>
-        /// Gets the virtualization firmware variable, or null if not found.
+        /// Returns null when the pair is unknown, so callers must handle null before reading Name,
+        /// Guid or BitOffset.
         /// </summary>
         public static FirmwareVariable GetFirmwareVariable(string motherboard, string biosVersion)
         {
-            bool found = _map.TryGetValue((motherboard, biosVersion), out FirmwareVariable result);
-            _log.Info($"For parameters '{motherboard}', '{biosVersion}', found {found}");
-            return result;
+            // A null argument is allowed inside the tuple key and simply misses the lookup.
+            bool result = _map.TryGetValue((motherboard, biosVersion), out var firmwareVariable);
+            // Logs both hits and misses, along with the inputs.
+            _log.Info($"For parameters '{motherboard}', '{biosVersion}', found {result}");
+            return firmwareVariable;
         }
     }
 }

@@ -29,11 +29,9 @@ using System.Threading.Tasks;
 /// this class communicates with the default Vulkan instance to retrieve
 /// the Vulkan device properties that we care about.
 /// </summary>
-public sealed class VulkanDevicePropertiesProviderInProcess : IVulkanDevicePropertiesProvider, IAsyncDisposable
+public sealed partial class VulkanDevicePropertiesProviderInProcess : IVulkanDevicePropertiesProvider, IAsyncDisposable
 {
     private static readonly Logger _log = Logger.ForEnclosingType();
-
-    private readonly IDelayerLite _delayerLite;
 
     /// <summary>
     /// Bounds device enumeration only, not instance creation; the shorter constructor sets it to 15
@@ -48,68 +46,6 @@ public sealed class VulkanDevicePropertiesProviderInProcess : IVulkanDevicePrope
     /// but its loading and internal creation is delayed until its first use.
     /// </summary>
     private readonly Lazy<Task<IVulkan?>> _vulkan;
-
-    public VulkanDevicePropertiesProviderInProcess(
-            IDxgiAdapterInfoProvider dxgiAdapterInfoProvider,
-            IGraphicsDriverCurrentnessStrategy graphicsDriverCurrentnessStrategy,
-            IVulkanFactory vulkanFactory,
-            IDelayerLite delayerLite,
-            TimeSpan timeout)
-    {
-        // A Lazy<T> built from only a factory uses thread-safe ExecutionAndPublication mode, so
-        // the factory runs at most once and concurrent callers await the same task.
-        _vulkan = new(async () =>
-        {
-            // Only try Vulkan if it's present in the device and both drivers are recent enough.
-            if ((await dxgiAdapterInfoProvider.GetDxgiAdapterInfoAsync())
-                 .Any(a => graphicsDriverCurrentnessStrategy.GetDriverCurrentnessStatus(a) ==
-                           GpuAdapter.DriverCurrentnessStatus.Ancient))
-            {
-                _log.Warn($"Detected outdated GPU adapter drivers. Skipping Vulkan initialization and ",
-                          $"compatibility check");
-                // Returning null instead of throwing lets every caller treat this like having no
-                // Vulkan and receive an empty device list.
-                return null;
-            }
-
-            // Initialize new default Vulkan Instance in the new thread.
-            try
-            {
-                _log.Debug($"Calling IVulkanFactory.Create()...");
-                // LongRunning asks the scheduler for a dedicated thread, so a Create call that
-                // blocks inside the driver does not tie up a thread-pool worker.
-                var vulkan = await Task.Factory.StartNew(
-                    () => vulkanFactory.Create(),
-                    TaskCreationOptions.LongRunning);
-                _log.Debug($"IVulkanFactory.Create() returns.");
-                return vulkan;
-            }
-            catch (Exception ex)
-            {
-                _log.Error($"Failed to create the Vulkan instance: {ex:full}");
-                // Exceptions from Create are logged and turned into null, so the cached task still
-                // completes successfully and no later caller sees the exception.
-                return null;
-            }
-        });
-
-        _delayerLite = delayerLite.NotNull();
-        _timeout = timeout;
-    }
-
-    public VulkanDevicePropertiesProviderInProcess(
-            IDxgiAdapterInfoProvider dxgiAdapterInfoProvider,
-            IGraphicsDriverCurrentnessStrategy graphicsDriverCurrentnessStrategy,
-            IVulkanFactory vulkanFactory,
-            IDelayerLite delayerLite)
-            : this(
-                dxgiAdapterInfoProvider,
-                graphicsDriverCurrentnessStrategy,
-                vulkanFactory,
-                delayerLite,
-                TimeSpan.FromSeconds(15))
-    {
-    }
 
     public async Task<IEnumerable<VulkanDeviceProperties>> GetVulkanDevicePropertiesAsync(
             CancellationToken cancellationToken)
@@ -151,18 +87,6 @@ public sealed class VulkanDevicePropertiesProviderInProcess : IVulkanDevicePrope
         // The timeout result is the same empty sequence as the no-Vulkan case, so callers cannot
         // tell the two apart from the return value.
         return Enumerable.Empty<VulkanDeviceProperties>();
-    }
-
-    async ValueTask IAsyncDisposable.DisposeAsync()
-    {
-        // Checking IsValueCreated keeps disposal from starting a Vulkan creation that never
-        // happened.
-        if (_vulkan.IsValueCreated)
-        {
-            // Awaiting also waits for a creation still in progress, and a using declaration over a
-            // null result skips Dispose, so the skipped and failed paths need no separate check.
-            using var value = await _vulkan.Value;
-        }
     }
 
     /// <summary>

@@ -186,35 +186,41 @@ public sealed class VulkanDriverInfoProvider : IVulkanDriverInfoProvider
         return vulkanDriverInfos;
     }
 
-    // Set VK_ADD_DRIVER_FILES environment variable with an entry for each driver lacking correct Vulkan entries in the registry
+    //
+    // When the vulkanDriverName path does not exist some drivers will not be added to the system.
+    // from the vulkan instance and some will. This method helps reconstruct those driver missing
+    // paths. The assumption is that the vulkanJsonPath could be infered from the user mode driver
+    // as it lives on the same folder. This has been test on several configurations to work.
+    // As of (12/20/2024) no evidence of more weird cases exist.
+    //
     public void SetEnvVariablesForMissingDrivers()
     {
-        string? envVariable = GetEnvVariableForMissingDrivers();
-        if (envVariable != null)
+        string? envMissingDriver = GetEnvVariableForMissingDrivers();
+        if (envMissingDriver != null)
         {
-            _log.Info($"Adding {envVariable} to VK_ADD_DRIVER_FILES for the driver missing registry entry.");
-            // Replaces any existing value of the variable for this process; when no entry is
-            // flagged, the variable is left untouched.
-            Environment.SetEnvironmentVariable("VK_ADD_DRIVER_FILES", envVariable);
+            // Make sure that no crash will happen after setting this env variable or the user can do whatever
+            // it wants up to the point of getting a retail version. The values on the device can always be
+            // overwritten via DbgView logging system.
+            _log.Info($"Adding {envMissingDriver} to VK_ADD_DRIVER_FILES for the driver missing registry entry.");
+            System.Environment.SetEnvironmentVariable("VK_ADD_DRIVER_FILES", envMissingDriver);
         }
     }
-
-    // Obtain VK_ADD_DRIVER_FILES environment variable string for each driver lacking correct Vulkan entries in the registry
+    // Pass the drivers with VulkanDriver name issue to the vulkan instance adding
+    // the json paths to the env var VK_ADD_DRIVER_FILES. This will take precedence over
+    // what is locate in the registry. Return null if no driver issue exist. This step is required
+    // for those drivers that have an outdated VulkanDriverName registry key value.
     private string? GetEnvVariableForMissingDrivers()
     {
-        // GetVulkanDriverInfos runs once here, and Where and Select are deferred over the returned
-        // list, so Any and Join below walk the same list twice without rescanning the registry.
-        var elements = GetVulkanDriverInfos()
-            .Where(info => info.ForceAddDriverJsonPath)
-            .Select(info => info.DriverJsonPath);
+        List<VulkanDriverInfo> vulkanDriver = GetVulkanDriverInfos();
+        IEnumerable<string> missingVulkanDrivers =
+            vulkanDriver.Where(info => info.ForceAddDriverJsonPath)
+                        .Select(info => info.DriverJsonPath);
 
-        if (!elements.Any())
+        if (!missingVulkanDrivers.Any())
         {
             return null;
         }
-
-        // Two flagged entries give, for example, "C:\A\x.json;C:\B\y.json".
-        return string.Join(";", elements);
+        return string.Join(";", missingVulkanDrivers);
     }
 
      private string GetVulkanDriverFromD3DDriverFile(string driverFilePath, uint vendorId)

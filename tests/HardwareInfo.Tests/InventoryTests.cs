@@ -118,8 +118,8 @@ namespace Google.Draroro.HardwareInfo.Tests
         {
             var usage = new List<PageFileUsageEntry>
             {
-                new() { Name = "C:\\pagefile.sys", CurrentUsageMb = 1, AllocatedBaseSizeMb = 2 },
-                new() { Name = "D:\\pagefile.sys" },
+                new(new Dictionary<string?, object?> { ["Name"] = "C:\\pagefile.sys", ["CurrentUsage"] = 1u, ["AllocatedBaseSize"] = 2u }),
+                new(new Dictionary<string?, object?> { ["Name"] = "D:\\pagefile.sys" }),
             };
             var fixedSize = new List<PageFileSettingEntry>
             {

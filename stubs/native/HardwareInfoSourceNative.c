@@ -64,9 +64,9 @@ static const char* path_or(const char* variable, const char* path) {
   return value != NULL && value[0] != 0 ? value : path;
 }
 
-static int32_t bus_of(const char* name) {
+static int32_t bus_of(const char* sys_block, const char* name) {
   char link[512], target[512] = "";
-  snprintf(link, sizeof(link), "%s/%s", path_or("HARDWAREINFO_SYS_BLOCK", "/sys/block"), name);
+  snprintf(link, sizeof(link), "%s/%s", sys_block, name);
   if (realpath(link, target) == NULL) target[0] = 0;
   if (strncmp(name, "nvme", 4) == 0) return BUS_NVME;
   if (strncmp(name, "mmcblk", 6) == 0) return BUS_MMC;
@@ -112,7 +112,7 @@ void* CreateDiskInfoCollection(void) {
     disk->name = strdup(read_line(path, value, sizeof(value)) ? value : name);
     snprintf(path, sizeof(path), "%s/%s/queue/rotational", sys_block, name);
     disk->media_type = read_line(path, value, sizeof(value)) ? (value[0] == '1' ? MEDIA_HDD : MEDIA_SSD) : MEDIA_UNKNOWN;
-    disk->bus_type = bus_of(name);
+    disk->bus_type = bus_of(sys_block, name);
     snprintf(path, sizeof(path), "%s/%s/size", sys_block, name);
     disk->size_bytes = read_line(path, value, sizeof(value)) ? strtoull(value, NULL, 10) * 512 : 0;
     disk->drive_letters = letters_of(name);

@@ -85,8 +85,8 @@ namespace Google.Draroro.HardwareInfo
                 {
                     _log.Warn($"Could not stop disk space monitoring notifier. exception: {ex:full}");
                 }
-                _eventWatcher.Dispose();
             }
+            _eventWatcher.Dispose();
         }
     }
 }

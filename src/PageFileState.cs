@@ -45,8 +45,8 @@ namespace Google.Draroro.HardwareInfo
                 var settings = Require.NotNull(pageFileSettingEntries);
                 var pageFiles = usages
                     .Join(settings,
-                        pageFileUsage => pageFileUsage.Name.ToLower(),
-                        pageFileEntry => pageFileEntry.Name.ToLower(),
+                        pageFileUsage => pageFileUsage.Name.ToLowerInvariant(),
+                        pageFileEntry => pageFileEntry.Name.ToLowerInvariant(),
                         (pageFileUsage, pageFileSetting)
                             => new PageFile(
                                 name: pageFileUsage.Name,

@@ -17,15 +17,15 @@ namespace Google.Draroro.HardwareInfo
         {
             var pageFileState = new PageFileState();
             // Settings are paired with usage only when both lists have the same length. The join
-            // ignores case through ToLower, so C:\pagefile.sys pairs with c:\PAGEFILE.SYS, and a
+            // ignores case through ToLowerInvariant, so C:\pagefile.sys pairs with c:\PAGEFILE.SYS, and a
             // usage entry with no setting of the same name is dropped. A setting counts as system
             // managed when it has a maximum size and that size is 0.
             if (pageFileUsageEntries.Count == pageFileSettingEntries.Count)
             {
                 pageFileState.PageFiles.AddRange(Require.NotNull(pageFileUsageEntries).Join(
                                                           Require.NotNull(pageFileSettingEntries),
-                                                          pageFileUsage => pageFileUsage.Name.ToLower(),
-                                                          pageFileEntry => pageFileEntry.Name.ToLower(),
+                                                          pageFileUsage => pageFileUsage.Name.ToLowerInvariant(),
+                                                          pageFileEntry => pageFileEntry.Name.ToLowerInvariant(),
                                                           (pageFileUsage, pageFileSetting) => new PageFile
                                                           {
                                                               Name = pageFileUsage.Name,

@@ -19,6 +19,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Runtime.InteropServices;
+using System.Security.Claims;
 using System.Security.Principal;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -717,9 +718,10 @@ namespace Google.Draroro.HardwareInfo
             using var identity = WindowsIdentity.GetCurrent();
 
             _log.Info("GetSystemSpecAsync: Calling WindowsPrincipal(identity)()");
-            // A substring test across every claim value, so the user counts as admin if any claim
-            // contains that SID text.
+            // A substring test across the enabled group claims only: under UAC a non-elevated
+            // administrator holds that SID as a deny-only claim, which does not count.
             bool isCurrentUserAdmin = new WindowsPrincipal(identity).UserClaims
+                .Where(p => p.Type == ClaimTypes.GroupSid)
                 .Any(p => p.Value.Contains("S-1-5-32-544"));  // S-1-5-32-544 = Administrators' SID
 
             // Each adapter from the GPU retriever becomes one display card spec, keeping the
@@ -1015,11 +1017,16 @@ namespace Google.Draroro.HardwareInfo
         /// The query-only searcher uses the default local WMI namespace. Cast is deferred, so
         /// objects are read when callers enumerate; callers call ToList, ToLookup, ToDictionary or
         /// Any inside their try blocks, so read errors are caught there.
+        /// The searcher and its results are disposed when the enumeration ends.
         /// </summary>
         static IEnumerable<ManagementObject> GetManagementObjects(string queryString)
         {
-            return new ManagementObjectSearcher(queryString).Get()
-                .Cast<ManagementObject>();
+            using var searcher = new ManagementObjectSearcher(queryString);
+            using var results = searcher.Get();
+            foreach (var managementObject in results.Cast<ManagementObject>())
+            {
+                yield return managementObject;
+            }
         }
 
         /// <summary>
@@ -1028,8 +1035,12 @@ namespace Google.Draroro.HardwareInfo
         /// </summary>
         static IEnumerable<ManagementObject> GetManagementObjects(string scope, string queryString)
         {
-            return new ManagementObjectSearcher(scope, queryString).Get()
-                .Cast<ManagementObject>();
+            using var searcher = new ManagementObjectSearcher(scope, queryString);
+            using var results = searcher.Get();
+            foreach (var managementObject in results.Cast<ManagementObject>())
+            {
+                yield return managementObject;
+            }
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace System.Management
         }
     }
 
-    public sealed class ManagementObjectCollection : IEnumerable
+    public sealed class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly IReadOnlyList<ManagementObject> _objects;
 
@@ -91,9 +91,13 @@ namespace System.Management
         public int Count => _objects.Count;
 
         public IEnumerator GetEnumerator() => _objects.GetEnumerator();
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string _query;
 
@@ -124,6 +128,10 @@ namespace System.Management
                     ? o.PropertyValues
                     : props.Where(o.PropertyValues.ContainsKey).ToDictionary(p => p, p => o.PropertyValues[p], StringComparer.OrdinalIgnoreCase)))
                 .ToList());
+        }
+
+        public void Dispose()
+        {
         }
     }
 

@@ -31,13 +31,15 @@ namespace Google.Draroro.HardwareInfo
         return true;
       }
 
-      // Each new adapter only needs to match some stored record on all four fields, and the
-      // matching is not one-to-one. So new [A, A] against stored [A, B] reports no change.
-      return !newGpuAdapters.All(x => gpuDriverData.Any(y =>
+      // Each new adapter takes away one stored record that matches it on all five fields, so the
+      // matching is one-to-one: new [A, A] against stored [A, B] reports a change.
+      var unmatched = gpuDriverData.ToList();
+      return !newGpuAdapters.All(x => unmatched.Remove(unmatched.FirstOrDefault(y =>
         x.DriverVersion == y.DriverVersion &&
+        x.IsAmdPreRdnaDevice == y.IsAmdPreRdna &&
         x.VendorId == y.VendorId &&
         x.DeviceId == y.DeviceId &&
-        (x.NexusCabFile ?? "") == y.CabFilePath));
+        (x.NexusCabFile ?? "") == y.CabFilePath)));
     }
 
     /// <summary>
@@ -50,8 +52,6 @@ namespace Google.Draroro.HardwareInfo
 
       if (GpuAdaptersChanged(newGpuAdapters))
       {
-        // IsAmdPreRdna is stored, but the change check ignores it, so a change in that flag alone
-        // is never committed.
         Commit(newGpuAdapters.Select(x => new GpuDriverData()
         {
           DeviceId = x.DeviceId,

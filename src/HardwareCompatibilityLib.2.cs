@@ -103,6 +103,8 @@ namespace Google.Draroro.HardwareInfo
                         DeviceId = rawAdapter.DeviceId,
                         VendorId = rawAdapter.VendorId,
                         Vendor = GetVendorName(rawAdapter.VendorId),
+                        SubSysId = rawAdapter.SubSysId,
+                        Revision = rawAdapter.Revision,
                         DedicatedSystemMemory = rawAdapter.DedicatedSystemMemory,
                         DedicatedVideoMemory = rawAdapter.DedicatedVideoMemory,
                         Software = rawAdapter.Software,

@@ -309,6 +309,11 @@ namespace Google.Draroro.HardwareInfo
                     return -1;
                 }
 
+                if (gpuB.Discrete != TriState.Yes)
+                {
+                    return 0;
+                }
+
                 return 1;
             }
         }

@@ -84,6 +84,10 @@ namespace Google.Draroro.HardwareInfo
         private static VulkanDeviceProperties GetFullPropertiesForId(VulkanGpuIdentifier identifier)
         {
             using Vulkan? v = Create();
+            if (v == null)
+            {
+                throw new InvalidOperationException("Unable to create a Vulkan 1.1 instance.");
+            }
             var idToPropMap = v.GetDevices(new Dictionary<long, string>());
             foreach (var pair in idToPropMap)
             {

@@ -66,8 +66,9 @@ namespace Google.Draroro.HardwareInfo.Tests
             var adapters = await dxgi.GetDxgiAdapterInfoAsync(true);
 
             // The file's header line is not an adapter and is skipped.
-            Assert.Equal(new[] { ("NVIDIA GeForce RTX 3060", 12884901888ul, true), ("Intel(R) UHD Graphics 620", 0ul, false) },
-                adapters.Select(a => (a.Name, a.DedicatedVideoMemory, dxgi.GetDxgiFlipModelSupported(a.Luid))));
+            Assert.Equal(new[] { ("NVIDIA GeForce RTX 3060", 12884901888ul, 0x397E1462u, 0xA1u, true),
+                    ("Intel(R) UHD Graphics 620", 0ul, 0x8641462u, 2u, false) },
+                adapters.Select(a => (a.Name, a.DedicatedVideoMemory, a.SubSysId, a.Revision, dxgi.GetDxgiFlipModelSupported(a.Luid))));
             Assert.Equal(new[] { ("NVIDIA GeForce RTX 3060", GpuAdapter.DriverCurrentnessStatus.Current),
                     ("Intel(R) UHD Graphics 620", GpuAdapter.DriverCurrentnessStatus.OlderThanOs) },
                 (await dxgi.GetAsync()).Select(g => (g.Name, g.DriverCurrentness)));

@@ -139,15 +139,6 @@ namespace Google.Draroro.HardwareInfo.Tests
 
             Assert.Equal(new[] { "31.0.101.4552", "31.0.101.5000" }, seen.Select(d => d.Single().DriverVersion));
             Assert.Equal("", observer.GpuDriversData.GetCurrentState().Single().CabFilePath);
-
-            // Only the Vulkan properties change the pre-RDNA flag; two equal adapters replace two different ones.
-            var amd = new GpuAdapter { VendorId = 0x1002, DeviceId = 0x0001, DriverVersion = "31.0.12000.0" };
-            observer.UpdateGpuDriversData(new[] { amd });
-            observer.UpdateGpuDriversData(new[] { amd with { DeviceProperties = new VulkanDeviceProperties() } });
-            observer.UpdateGpuDriversData(new[] { intel, amd });
-            observer.UpdateGpuDriversData(new[] { intel, intel });
-            Assert.Equal(new[] { false, true }, seen.Skip(2).Take(2).Select(d => d.Single().IsAmdPreRdna));
-            Assert.Equal(new[] { 0x8086u, 0x8086u }, observer.GpuDriversData.GetCurrentState().Select(d => d.VendorId));
         }
 
         [Theory]

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Evergine.Bindings.Vulkan package, which no registry here serves: only the types and
- * VulkanNative functions that Vulkan.cs, Vulkan.2.cs and the providers use, in both enum naming styles
- * they use, calling the system Vulkan loader (libvulkan.so.1). It also stands in for the Windows host
+ * VulkanNative functions that Vulkan.cs, Vulkan.Blocklist.cs and the providers use, in both enum naming
+ * styles they use, calling the system Vulkan loader (libvulkan.so.1). It also stands in for the Windows host
  * that Vulkan is expected on: the Win32 surface extension is asked for as its X11 counterpart, device
  * extensions ending in _fd are reported under their _win32 names, and a device without a LUID gets one
  * from the first eight bytes of its device UUID (as hardware_compatibility.dll's adapters do).

@@ -100,7 +100,7 @@ namespace Google.Draroro.HardwareInfo
     /// <returns><see cref="List{DxgiAdapterInfo}"/></returns>
     private async Task<List<DxgiAdapterInfo>> GetDxgiAdapterInfoInternalAsync(uint adapterCount, GetAdapterInfoDelegate getAdapterInfo, CancellationToken cancellationToken)
     {
-      var DXGIAdapterList = new List<DxgiAdapterInfo>();
+      var dxgiAdapterList = new List<DxgiAdapterInfo>();
 
       _log.Debug($"Starts to fetch the DxgiAdapterInfo.");
       // Yields through an empty pool task. Because of ConfigureAwait(false), if the continuation
@@ -154,16 +154,16 @@ namespace Google.Draroro.HardwareInfo
           }
 
           // check if duplicated
-          if (DXGIAdapterList.Exists(a => a.Luid == adapter.Luid))
+          if (dxgiAdapterList.Exists(a => a.Luid == adapter.Luid))
           {
             _log.Warn("DXGIAdapter with the same LUID replicated.");
             continue;
           }
 
-          DXGIAdapterList.Add(adapter);
+          dxgiAdapterList.Add(adapter);
         }
       }
-      return DXGIAdapterList;
+      return dxgiAdapterList;
     }
 
     /// <summary>

@@ -112,8 +112,8 @@ namespace Google.Draroro.HardwareInfo
             var driverVersion = dxgiAdapterInfo.DriverVersion;
             // Version.TryParse needs two to four numeric parts, so a driver string of "Unknown"
             // fails here, is logged, and counts as not blocklisted.
-            var deviceVersion = Version.TryParse(driverVersion, out var version);
-            if (!deviceVersion || version == null)
+            var isDriverVersionParsed = Version.TryParse(driverVersion, out var version);
+            if (!isDriverVersionParsed || version == null)
             {
                 _log.Warn($"Can't check blocklist for {vkPhysicalDeviceProperties.DeviceName}: can't parse the",
                           $"DXGI driver version: {driverVersion}.");
@@ -123,10 +123,10 @@ namespace Google.Draroro.HardwareInfo
             foreach (var data in _blockList)
             {
                 // A rule whose own version string will not parse never matches, because
-                // blockDeviceVersion stays false.
-                var blockDeviceVersion = Version.TryParse(data.DriverVersion, out var blockVersion);
-                var deviceVendor = vkPhysicalDeviceProperties.VendorId == data.VendorId;
-                if (deviceVendor && blockDeviceVersion && data.Compare(version, blockVersion))
+                // isBlockVersionParsed stays false.
+                var isBlockVersionParsed = Version.TryParse(data.DriverVersion, out var blockVersion);
+                var isVendorMatch = vkPhysicalDeviceProperties.VendorId == data.VendorId;
+                if (isVendorMatch && isBlockVersionParsed && data.Compare(version, blockVersion))
                 {
                     // The device filter runs only after vendor and version match, and it uses
                     // continue rather than return false, so later rules still get a chance; e.g.

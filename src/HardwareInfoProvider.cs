@@ -443,7 +443,7 @@ namespace Google.Draroro.HardwareInfo
             var diskEntriesTask = GetDiskEntriesAsync(forceRefresh, token);
             var diskVolumeEntriesTask = GetDiskVolumeEntriesAsync(forceRefresh, token);
             var freeVirtualMemoryMbTask = GetFreeVirtualMemoryMbAsync(forceRefresh, token);
-            var gpuAddaptersTask = type == IHardwareInfoProvider.CollectionType.All ||
+            var gpuAdaptersTask = type == IHardwareInfoProvider.CollectionType.All ||
                                    type == IHardwareInfoProvider.CollectionType.AllExceptAudioDevices ?
                                        GetGpuAdaptersAsync(forceRefresh, token) :
                                        Task.FromResult(new List<GpuAdapter>());
@@ -469,7 +469,7 @@ namespace Google.Draroro.HardwareInfo
                 DiskEntries = await diskEntriesTask,
                 DiskVolumeEntries = await diskVolumeEntriesTask,
                 FreeVirtualMemoryMb = await freeVirtualMemoryMbTask,
-                GpuAdapters = await gpuAddaptersTask,
+                GpuAdapters = await gpuAdaptersTask,
                 GpuEntries = await gpuEntriesTask,
                 HwGpuSchedulerEnabled = await hwGpuSchedulerEnabledTask,
                 IsWhpxPresent = await isWhpxPresentTask,

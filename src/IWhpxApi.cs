@@ -6,7 +6,7 @@ namespace Google.Draroro.HardwareInfo {
   /// </summary>
   public interface IWhpxApi {
     public enum WHvCapabilityCode : uint {
-      WHvCompatibilityCodeHypervisorPresent = 0x00000000,
+      WHvCapabilityCodeHypervisorPresent = 0x00000000,
     }
 
     // The capability buffer; only the hypervisor-present answer is read.

@@ -31,7 +31,7 @@ namespace Google.Draroro.HardwareInfo
             string vendorDir,
             MatchLevel minimumMatchLevel = MatchLevel.VendorAndDriverMatch)
         {
-            var gpusIsDriverCompatible = adapters.Where(
+            var compatibleGpus = adapters.Where(
                 x => IsDriverCompatible(
                     x,
                     supportedGpuSpecs,
@@ -40,7 +40,7 @@ namespace Google.Draroro.HardwareInfo
                     true))
                                              .ToArray();
             // Adapters sharing a LUID are only reported, and all of them stay candidates.
-            foreach (var groupByLuid in gpusIsDriverCompatible.GroupBy(adapter => adapter.Luid))
+            foreach (var groupByLuid in compatibleGpus.GroupBy(adapter => adapter.Luid))
             {
                 if (groupByLuid.Count() > 1)
                 {
@@ -50,7 +50,7 @@ namespace Google.Draroro.HardwareInfo
 
             // OrderBy is a stable sort, so adapters that the comparer rates equal keep their input
             // order.
-            var gpus = gpusIsDriverCompatible.OrderBy(
+            var gpus = compatibleGpus.OrderBy(
                                                  a => a, new NexusGpuComparer(vulkanDeviceOverrideLuid))
                                              .ToArray();
             return gpus.Count() == 0 ? null : gpus.First();

@@ -271,12 +271,12 @@ namespace Google.Draroro.HardwareInfo
                     audioDevices.Select(audioDevice =>
                         $"DeviceID='{audioDevice["DeviceID"]}'")).Replace("\\", "\\\\");
 
-                const string qs2 =
+                const string driverQueryString =
                     @"Select DriverName, DriverVersion, DriverProviderName, DeviceId
                  From Win32_PnpSignedDriver
                  Where ";
 
-                var driverObjects = GetManagementObjects(qs2 + idCondition);
+                var driverObjects = GetManagementObjects(driverQueryString + idCondition);
                 // Keys are the boxed DeviceID values, compared with default string equality, so
                 // the audio device's ID must match the driver's ID exactly. Two driver rows with
                 // the same ID make ToDictionary throw, which ends in the catch with an empty
@@ -532,11 +532,11 @@ namespace Google.Draroro.HardwareInfo
         /// </summary>
         public static int GetRamSizeMb()
         {
-            var retVal =
+            var succeeded =
                 Kernel32NativeMethods.Instance.GetPhysicallyInstalledSystemMemory(
                     out var totalMemoryInKilobytes);
 
-            if (retVal && totalMemoryInKilobytes != 0)
+            if (succeeded && totalMemoryInKilobytes != 0)
             {
                 return (int)(totalMemoryInKilobytes / 1024);
             }
@@ -579,15 +579,15 @@ namespace Google.Draroro.HardwareInfo
         }
 
         /// <summary>
-        /// GetFirmwareType writes into buildType only on success. A failed call, or any firmware
+        /// GetFirmwareType writes into firmwareType only on success. A failed call, or any firmware
         /// type other than BIOS or UEFI, gives BiosType.Unknown.
         /// </summary>
         public static BiosType GetBiosType()
         {
-            var buildType = IKernel32NativeMethods.FirmwareType.FirmwareTypeUnknown;
-            if (Kernel32NativeMethods.Instance.GetFirmwareType(ref buildType))
+            var firmwareType = IKernel32NativeMethods.FirmwareType.FirmwareTypeUnknown;
+            if (Kernel32NativeMethods.Instance.GetFirmwareType(ref firmwareType))
             {
-                return buildType switch
+                return firmwareType switch
                 {
                     IKernel32NativeMethods.FirmwareType.FirmwareTypeBios => BiosType.Legacy,
                     IKernel32NativeMethods.FirmwareType.FirmwareTypeUefi => BiosType.Uefi,
@@ -908,8 +908,8 @@ namespace Google.Draroro.HardwareInfo
         /// </summary>
         static IEnumerable<string> ValidateBits(uint register, IList<(string,int)> bits)
         {
-            var missBitasets = bits.Where(item => (((ulong)register) & ((ulong)1 << item.Item2)) == 0ul);
-            return missBitasets.Select(item => item.Item1);
+            var missingBits = bits.Where(item => (((ulong)register) & ((ulong)1 << item.Item2)) == 0ul);
+            return missingBits.Select(item => item.Item1);
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Google.Draroro.HardwareInfo
             {
                 // Lock because otherwise concurrent calls
                 // would execute GetUniqueSystemStringInternalAsync twice.
-                using Lock lok = Lock.On(typeof(SystemIdUtil));
+                using Lock heldLock = Lock.On(typeof(SystemIdUtil));
                 // Checked again under the lock, so a caller that waited on the lock reuses the
                 // task instead of starting a second run.
                 _uniqueSystemStringTask ??= GetUniqueSystemStringInternalAsync();

@@ -55,7 +55,7 @@ namespace Google.Draroro.HardwareInfo
         /// </summary>
         private const string MotherboardNameMsiMagB550MMortarWifi = "Micro-Star International Co., Ltd.:MAG B550M MORTAR WIFI (MS-7C94)";
         private const string BiosVersionMsiMagB550MMortarWifi = "1.80";
-        internal const string FlagNameMsiMsiMagB550MMortarWifi = "enable_v12n_msi_b550m";
+        internal const string FlagNameMsiMagB550MMortarWifi = "enable_v12n_msi_b550m";
 
         // ASUS B450M
         private const string MotherboardNameAsusPrimeB450MA = "ASUSTeK COMPUTER INC.:PRIME B450M-A";
@@ -108,7 +108,7 @@ namespace Google.Draroro.HardwareInfo
                     "Setup",
                     Guid.Parse("ec87d643-eba4-4bb5-a1e5-3f3e36b20da9"),
                     2712,
-                    FlagNameMsiMsiMagB550MMortarWifi)
+                    FlagNameMsiMagB550MMortarWifi)
             },
             {
                 (MotherboardNameAsusPrimeB450MA, BiosVersionAsusPrimeB450MA),

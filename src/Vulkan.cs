@@ -295,11 +295,11 @@ namespace Google.Draroro.HardwareInfo
 
             // True when no preferred device supports guest ANGLE, including when there are no
             // preferred devices at all.
-            var noPrefDevices = !preferredDevices.Any(d => d.GuestAngleSupported);
+            var noPreferredGuestAngleDevice = !preferredDevices.Any(d => d.GuestAngleSupported);
             // The blocklist check narrows to preferred devices only when one of them supports
             // guest ANGLE; otherwise every adapter is checked. For example, if a preferred device
             // supports guest ANGLE, a blocklisted non-preferred adapter no longer matters.
-            IReadOnlyCollection<GpuAdapter> candidateDevices = noPrefDevices ? devices : preferredDevices;
+            IReadOnlyCollection<GpuAdapter> candidateDevices = noPreferredGuestAngleDevice ? devices : preferredDevices;
 
             if (candidateDevices.Any(d => d.VulkanBlocklisted))
             {
@@ -309,9 +309,9 @@ namespace Google.Draroro.HardwareInfo
 
             // Optimal when nothing is marked preferred, or when a preferred device supports guest
             // ANGLE. For example, a preferred discrete GPU without guest ANGLE plus an integrated
-            // GPU with it gives Length 1 and noPrefDevices true, so control falls through to
+            // GPU with it gives Length 1 and noPreferredGuestAngleDevice true, so control falls through to
             // nonoptimal.
-            if (preferredDevices.Length == 0 || !noPrefDevices)
+            if (preferredDevices.Length == 0 || !noPreferredGuestAngleDevice)
             {
                 _log.Info($"Vulkan support is optimal");
                 return new VulkanSupport(SupportLevel.SupportOptimal, VulkanUnsupportedReason.Supported);

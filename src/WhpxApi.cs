@@ -57,7 +57,7 @@ namespace Google.Draroro.HardwareInfo
                 // The size passed is the struct's marshaled size. Only a zero status counts as
                 // success; any other code returns null without reading the buffer.
                 if (Instance.WHvGetCapability(
-                        IWhpxApi.WHvCapabilityCode.WHvCompatibilityCodeHypervisorPresent,
+                        IWhpxApi.WHvCapabilityCode.WHvCapabilityCodeHypervisorPresent,
                         ref capabilityBuffer,
                         (uint)Marshal.SizeOf(capabilityBuffer),
                         ref writtenSizeInBytes) !=

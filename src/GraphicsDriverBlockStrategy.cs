@@ -34,13 +34,13 @@ namespace Google.Draroro.HardwareInfo
                 // 0x8086 is 32902, which the vendor table in HardwareCompatibilityLib maps to
                 // "Intel"; this entry has no DeviceId, so it applies to every device of that
                 // vendor whose driver is at or below the version.
-                VendorId = 0x8086U,
+                VendorId = Intel.VendorId,
                 DriverVersion = "23.20.16.5018",
                 CompareOp = DriverCompareOp.LessThanOrEqualTo,
             },
             new BlocklistData
             {
-                VendorId = 0x8086U,
+                VendorId = Intel.VendorId,
                 DriverVersion = "27.20.100.8476",
                 CompareOp = DriverCompareOp.EqualTo,
                 DeviceId = 0x3EA0U //Intel UHD Graphics 620

@@ -36,20 +36,20 @@ namespace Google.Draroro.HardwareInfo
             new Dictionary<uint, DxgiAdapterInfo>();
 
         /// <summary>
-        /// Keys are PCI vendor ids in decimal; several ids map to the same name, and any id not
+        /// Keys are PCI vendor ids; several ids map to the same name, and any id not
         /// listed becomes "Unknown" through GetVendorName.
         /// </summary>
         private static readonly Dictionary<uint, string> _vendorIdToName = new Dictionary<uint, string>
         {
-            [4098] = "AMD",
+            [AMD.VendorId] = "AMD",
             [4112] = "Imagination Technologies",
             [4130] = "AMD",
-            [4318] = "Nvidia",
+            [NVidia.VendorId] = "Nvidia",
             [5045] = "ARM",
-            [5140] = "Microsoft",
+            [MicrosoftDeviceInfo.BasicRenderDriverVendorId] = "Microsoft",
             [5692] = "Intel",
             [20803] = "Qualcomm",
-            [32902] = "Intel",
+            [Intel.VendorId] = "Intel",
             [32903] = "Intel"
         };
 

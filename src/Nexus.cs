@@ -63,7 +63,7 @@ namespace Google.Draroro.HardwareInfo
         /// </summary>
         public static bool IsRdnaGpu(GpuAdapter gpuAdapter)
         {
-            return gpuAdapter.VendorId == 0x1002 && gpuAdapter.VkExtShaderAtomicFloat2Supported;
+            return gpuAdapter.VendorId == AmdVendorId && gpuAdapter.VkExtShaderAtomicFloat2Supported;
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace Google.Draroro.HardwareInfo
         /// </summary>
         public static string? GetBundledCab(string vendorDir, uint vendorId, bool rdna)
         {
-            if (vendorId != 0x1002)
+            if (vendorId != AmdVendorId)
             {
                 return null;
             }
@@ -160,7 +160,7 @@ namespace Google.Draroro.HardwareInfo
         /// </summary>
         public static bool IsSupportedDevice(GpuAdapter gpu)
         {
-            return gpu.VendorId == 0x1002;
+            return gpu.VendorId == AmdVendorId;
         }
 
         /// <summary>

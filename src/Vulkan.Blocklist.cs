@@ -18,13 +18,13 @@ namespace Google.Draroro.HardwareInfo
         private static readonly BlocklistData[] _blocklist = new BlocklistData[]{
             new BlocklistData
             {
-                VendorId = 0x8086,  // Intel
+                VendorId = Intel.VendorId,
                 DriverVersion = "23.20.16.5018",
                 CompareOp = DriverCompareOp.LessThanOrEqualTo,
             },
             new BlocklistData
             {
-                VendorId = 0x8086,  // Intel
+                VendorId = Intel.VendorId,
                 DriverVersion = "27.20.100.8476",
                 CompareOp = DriverCompareOp.EqualTo,
                 DeviceId = 0x3ea0  // UHD Graphics 620

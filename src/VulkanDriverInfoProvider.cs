@@ -87,17 +87,17 @@ public sealed class VulkanDriverInfoProvider : IVulkanDriverInfoProvider
                 switch (vendorIdStr)
                 {
                     case "8086":
-                        vendorIdUint = 0x8086;
+                        vendorIdUint = Intel.VendorId;
                         vendorName = "Intel";
                         nexusCabFilePath = deviceKey.GetValue("UserModeDriverDxgCabinet")?.ToString();
                         break;
                     case "1002":
-                        vendorIdUint = 0x1002;
+                        vendorIdUint = AMD.VendorId;
                         vendorName = "AMD";
                         nexusCabFilePath = deviceKey.GetValue("VulkanDriverNameNexus")?.ToString();
                         break;
                     case "10de":
-                        vendorIdUint = 0x10de;
+                        vendorIdUint = NVidia.VendorId;
                         vendorName = "NVidia";
                         break;
                     default:
@@ -241,11 +241,11 @@ public sealed class VulkanDriverInfoProvider : IVulkanDriverInfoProvider
         // by the three named cases of the registry scan.
         switch (vendorId)
         {
-            case 0x1002:
+            case AMD.VendorId:
                 return "amd-vulkan64.json";
-            case 0x8086:
+            case Intel.VendorId:
                 return "igvk64.json";
-            case 0x10de:
+            case NVidia.VendorId:
                 return "nv-vk64.json";
             default:
                 // Should never hit this case since this function only gets called if vendorId is known.

@@ -74,8 +74,7 @@ namespace Google.Draroro.HardwareInfo
             // Only builds listed in the table are checked, e.g. on build 19045 the minimum is 31,
             // so driver "30.0.100.9955" is OlderThanOs, while on an unlisted build the same driver
             // is Current.
-            var operatingSystem = OperatingSystemUtil.GetOperatingSystem();
-            var osBuild = operatingSystem.Build;
+            var osBuild = OperatingSystemUtil.GetOperatingSystem().Build;
             if (_osWDDMSupportLookupTable.TryGetValue(osBuild, out var minWDDMVersionForOs) &&
                 driverVersionMajor < minWDDMVersionForOs)
             {

@@ -324,7 +324,7 @@ namespace Google.Draroro.HardwareInfo
             var result = getFlipSupportedFunc((long)luid);
             if (result != 0)
             {
-                _log.Warn($"{funcName} luid = {(long)luid} failed with code {result}.");
+                _log.Warn($"{funcName} luid = {luid} failed with code {result}.");
             }
 
             return result == 0;
@@ -336,7 +336,7 @@ namespace Google.Draroro.HardwareInfo
         /// </summary>
         uint IHardwareCompatibilityLib.GetHighestActiveRefreshRate()
         {
-            var refreshRate = (uint)0;
+            uint refreshRate = 0;
             var result = _hardwareCompatibilityInterop.GetHighestActiveRefreshRate(ref refreshRate);
             if (result != 0)
             {

@@ -36,8 +36,7 @@ namespace Google.Draroro.HardwareInfo
             if (!order.Any()) {
                 return null;
             }
-            var gpu = order.First();
-            return gpu;
+            return order.First();
         }
         public static string GetRequiredDriverVersion(uint vendorId)
         {

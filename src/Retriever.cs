@@ -908,8 +908,7 @@ namespace Google.Draroro.HardwareInfo
         /// </summary>
         static IEnumerable<string> ValidateBits(uint register, IList<(string,int)> bits)
         {
-            var missingBits = bits.Where(item => (((ulong)register) & ((ulong)1 << item.Item2)) == 0ul);
-            return missingBits.Select(item => item.Item1);
+            return bits.Where(item => (register & (1ul << item.Item2)) == 0ul).Select(item => item.Item1);
         }
 
         /// <summary>

@@ -160,9 +160,8 @@ namespace Google.Draroro.HardwareInfo
                 return false;
             }
 
-            foreach (BlocklistData blocklistEntry in blocklist)
+            foreach (BlocklistData entry in blocklist)
             {
-                BlocklistData entry = blocklistEntry;
                 if (vkPhysicalDeviceProperties.vendorID == entry.VendorId &&
                     System.Version.TryParse(entry.DriverVersion, out System.Version blockDriverVersion) &&
                     entry.Compare(driverVersion, blockDriverVersion))

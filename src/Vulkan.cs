@@ -429,7 +429,7 @@ namespace Google.Draroro.HardwareInfo
             // Stops at the limit even without a terminator, so it never reads past index limit -
             // 1. For example, the bytes 'G','P','U',0 give 3, and 256 non-zero bytes with limit
             // 256 give 256.
-            while (((uint)stringLength) < limit && byteString[stringLength] != 0)
+            while (stringLength < limit && byteString[stringLength] != 0)
             {
                 ++stringLength;
             }

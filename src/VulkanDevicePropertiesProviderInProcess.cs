@@ -55,10 +55,9 @@ public sealed partial class VulkanDevicePropertiesProviderInProcess : IVulkanDev
         var creationTask = _vulkan.Value;
         _log.Debug($"Wait for the Vulkan creation task to complete...");
         var vulkan = await creationTask.WaitAsync(cancellationToken);
-        var vulkanRef = vulkan; // we don't want to dispose when cancelling.
         _log.Debug($"Vulkan instance creation completes.");
 
-        if (vulkanRef == null)
+        if (vulkan == null)
         {
             // Reached when the driver check skipped creation or Create failed.
             return Enumerable.Empty<VulkanDeviceProperties>();
@@ -70,7 +69,7 @@ public sealed partial class VulkanDevicePropertiesProviderInProcess : IVulkanDev
             () =>
             {
                 _log.Info($"Retrieving Vulkan device properties.");
-                return vulkanRef.GetDevices();
+                return vulkan.GetDevices();
             },
             TaskCreationOptions.LongRunning);
         // When this wait returns true the enumeration has finished, and awaiting the task then

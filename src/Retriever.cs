@@ -163,8 +163,8 @@ namespace Google.Draroro.HardwareInfo
                 var diskDeviceIdToDriveLetters = GetManagementObjects(
                         @"Select Antecedent, Dependent from Win32_LogicalDiskToPartition")
                     .ToLookup(
-                        man => SingleCapture(_partitionDeviceIdRegex, man["Antecedent"]),
-                        man => SingleCapture(_logicalDiskDriveLetterRegex, man["Dependent"]));
+                        diskPartitionLink => SingleCapture(_partitionDeviceIdRegex, diskPartitionLink["Antecedent"]),
+                        diskPartitionLink => SingleCapture(_logicalDiskDriveLetterRegex, diskPartitionLink["Dependent"]));
 
                 // MSFT_PhysicalDisk is queried in the Storage namespace rather than the default
                 // one; each physical disk receives the letters found for its DeviceId.
